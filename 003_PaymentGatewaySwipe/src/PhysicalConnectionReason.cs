@@ -1,0 +1,17 @@
+using System.Collections.Concurrent;
+using System.Management;
+using Creditcall.ChipDna.ClientLib;
+using PaymentGatewaySwipe.ChipDna;
+using System.Windows.Forms;
+
+namespace PaymentGatewaySwipe
+{
+    /// <summary>
+    /// Tells a handler whether the reader was plugged in now or already present at startup.
+    /// </summary>
+    internal enum PhysicalConnectionReason
+    {
+        NewlyConnected,
+        AlreadyConnectedAtInit
+    }
+}

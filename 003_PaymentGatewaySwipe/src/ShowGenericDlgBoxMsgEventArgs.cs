@@ -1,0 +1,7 @@
+using System;
+
+namespace PaymentGatewaySwipe
+{
+    // Delegate declaration.
+    public delegate void ShowGenericDlgBoxMsgEventHandler(object sender, string e);
+}
