@@ -244,7 +244,7 @@ namespace PaymentGatewaySwipe
                 }
             }
 
-            if (result.Status == LoginStatus.Approved)
+            if (result.Status == LoginStatus.Ok)
             {
                 return result.SecurityKey;
             }

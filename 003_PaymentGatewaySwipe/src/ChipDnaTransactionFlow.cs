@@ -6,7 +6,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.IO;
 using System.Web;
-using Creditcall.ChipDna.Client;
 using System.Linq;
 
 namespace PaymentGatewaySwipe

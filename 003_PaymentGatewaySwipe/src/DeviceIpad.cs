@@ -109,11 +109,11 @@ namespace PaymentGatewaySwipe
                 iPadDevice.EndSession();
                 if (ipadCollectionMode == DeviceManager.CollectionMode.KeyIn)
                 {
-                    iPadDevice.RequestManualCardData(0, Buzzer.OFF);
+                    iPadDevice.RequestManualCardData(0, Buzzer.None);
                 }
                 else
                 {
-                    iPadDevice.RequestCard(0, CardMsg.SwipeCard, Buzzer.OFF);
+                    iPadDevice.RequestCard(0, CardMsg.SwipeCard, Buzzer.None);
                 }
             }
             catch (IPADException ex)
@@ -244,7 +244,7 @@ namespace PaymentGatewaySwipe
         {
             iPadDevice.CancelOperation();
             iPadDevice.SendAmount(AmountType.AmountTotal, Amount);
-            iPadDevice.ConfirmAmount(Convert.ToByte("0", 10), Buzzer.OFF);
+            iPadDevice.ConfirmAmount(Convert.ToByte("0", 10), Buzzer.None);
             PinPadDlgBox objTmpPinPadDlgBox = new PinPadDlgBox();
             // ShowDialog blocks until the dialog closes. iPadDevice_GetKeyCompleteEvent closes it
             // when a key arrives.
@@ -289,7 +289,7 @@ namespace PaymentGatewaySwipe
         public override void RequestSignature()
         {
             iPadDevice.CancelOperation();
-            iPadDevice.RequestSig(Convert.ToByte("0", 10), Buzzer.OFF);
+            iPadDevice.RequestSig(Convert.ToByte("0", 10), Buzzer.None);
             deviceManager.OnSignatureRequested();
         }
 

@@ -706,7 +706,7 @@ namespace PaymentGatewaySwipe
             // terminal is initialised.
             AccountStatusRequest accountStatusRequest = new AccountStatusRequest();
             accountStatusRequest.QueryMerchantAccountStatus();
-            string merchantAccountStatus = accountStatusRequest.MerchantAccountStatus;
+            var merchantAccountStatus = accountStatusRequest.MerchantAccountStatus;
             bool isTestModeEnabled = accountStatusRequest.IsTestModeEnabled;
 
             var chipDnaDevices = new ConfigureChipDnaDevices(

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Threading;
 
 using USBClassLibrary;
-using PaymentGateway.EmvSdk;
+using EVTAVIA;
 
 namespace PaymentGatewaySwipe
 {
@@ -17,7 +17,7 @@ namespace PaymentGatewaySwipe
     /// </summary>
     public abstract class DeviceSybeno : Device
     {
-        protected PaymentGatewaySybenoDeviceCom cylelorComLibrary;
+        protected CylelorSybenoDeviceCom cylelorComLibrary;
         protected string terminalConfigDescription;
         protected DeviceManager.CollectionMode sybenoCollectionMode;
         protected List<BackgroundWorker> workerConnectorList = new List<BackgroundWorker>();
@@ -52,7 +52,7 @@ namespace PaymentGatewaySwipe
 
         protected void Initialize()
         {
-            cylelorComLibrary = new PaymentGatewaySybenoDeviceCom();
+            cylelorComLibrary = new CylelorSybenoDeviceCom();
             deviceType = DeviceType.Sybeno;
             populateSupportedEMVDevices();
             sybenoCollectionMode = DeviceManager.CollectionMode.Swipe;
@@ -123,9 +123,9 @@ namespace PaymentGatewaySwipe
 
         public static bool IsConnectedDeviceManufacturerSybeno(string physicalDeviceType)
         {
-            // Throws if the string is null or shorter than 8 characters; the comparison is ordinal
-            // and case-sensitive against "Sybeno".
-            if (String.Equals(physicalDeviceType.Substring(0, 8), DeviceManufacturerSybeno))
+            // Throws if the string is null; the comparison is ordinal and case-sensitive against
+            // "Sybeno".
+            if (physicalDeviceType.StartsWith(DeviceManufacturerSybeno, StringComparison.Ordinal))
             {
                 return true;
             }
@@ -218,11 +218,11 @@ namespace PaymentGatewaySwipe
             {
                 // The SDK must initialize successfully before the port settings are applied; on
                 // failure no worker is started.
-                RBA_SDK.ERROR_ID ret = cylelorComLibrary.InitializeDevice(null, null);
+                RBA_SDK.ERROR_ID ret = cylelorComLibrary.initializeDevice(null, null);
 
-                if (ret == RBA_SDK.ERROR_ID.SUCCESS)
+                if (ret == RBA_SDK.ERROR_ID.NONE)
                 {
-                    cylelorComLibrary.SetComPortInfo(comPortNumber, ComBaudRate, ComDatabits, ComParity, ComStpBits, ComFlowControl);
+                    cylelorComLibrary.setComPortInfo(comPortNumber, ComBaudRate, ComDatabits, ComParity, ComStpBits, ComFlowControl);
                     return true;
                 }
             }
@@ -278,14 +278,14 @@ namespace PaymentGatewaySwipe
             // Uses a separate library instance from cylelorComLibrary. Returns false when no
             // config versions come back or the profile description differs; a missing key leaves
             // returnData null.
-            var sybenoComLibrary = new PaymentGatewaySybenoDeviceCom();
-            Dictionary<PaymentGatewaySybenoDeviceCom.PaymentGatewayDeviceConfigVar, string> cardReaderConfigs =
-                                                                                     sybenoComLibrary.GetConfigVersions();
+            var sybenoComLibrary = new CylelorSybenoDeviceCom();
+            Dictionary<CylelorSybenoDeviceCom.CYLELOR_DEVICE_CONFIG_VAR, string> cardReaderConfigs =
+                                                                                     sybenoComLibrary.getConfigVersions();
 
             if (cardReaderConfigs.Count > 0)
             {
                 string returnData;
-                cardReaderConfigs.TryGetValue(PaymentGatewaySybenoDeviceCom.PaymentGatewayDeviceConfigVar.ConfigProfileDescription, out returnData);
+                cardReaderConfigs.TryGetValue(CylelorSybenoDeviceCom.CYLELOR_DEVICE_CONFIG_VAR.DESCRIPTION, out returnData);
                 if (String.Equals(returnData, terminalConfigDescription))
                 {
                     Log.Debug("Card reader configured for " + this.GetType());

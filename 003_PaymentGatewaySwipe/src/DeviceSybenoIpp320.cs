@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
-using PaymentGateway.EmvSdk;
+using EVTAVIA;
 
 namespace PaymentGatewaySwipe
 {
@@ -81,7 +81,7 @@ namespace PaymentGatewaySwipe
 
             cylelorComLibrary.emvCardSwipeBlocked += cardSwipeBlocked;
             cylelorComLibrary.emvCardReadError += cardReadError;
-            cylelorComLibrary.emvFallBackToMsr += emvFallBack;
+            cylelorComLibrary.emvFallBackToMSR += emvFallBack;
 
             cylelorComLibrary.cardWaitingOnAmount += requestAmount;
             cylelorComLibrary.swipedAuthRequested += authCardSwiped;
@@ -160,7 +160,7 @@ namespace PaymentGatewaySwipe
 
                                 // Short-circuit: configuration is applied only if the COM port
                                 // settings succeed and Connect returns true.
-                                if( setComPortConfigurations() && cylelorComLibrary.Connect() )
+                                if( setComPortConfigurations() && cylelorComLibrary.connect() )
                                 {
                                     setDeviceConfigurations();
                                 }
@@ -171,7 +171,7 @@ namespace PaymentGatewaySwipe
                     {
                         if (!transactionComplete)
                         {
-                            cylelorComLibrary.CancelTransactionBeforeAuth();
+                            cylelorComLibrary.cancelTransactionBeforeAuth();
                         }
 
                         transactionComplete = true;
@@ -201,7 +201,7 @@ namespace PaymentGatewaySwipe
             if (deviceInitialized && !systemModeSuspend)
             {
                 if (IsAnySupportedDeviceConnectedViaUSB())
-                    cylelorComLibrary.SleepTerm();
+                    cylelorComLibrary.sleepTerm();
 
                 deviceInitialized = false;
                 isPresent = false;
@@ -246,7 +246,7 @@ namespace PaymentGatewaySwipe
 
             if (emvTransaction)
             {
-                cylelorComLibrary.SendEmvAuthResponse(serverResponse.getEMVTags(), serverResponse.getResponse(), currentTransactionId);
+                cylelorComLibrary.sendEMVAuthResponse(serverResponse.getEMVTags(), serverResponse.getResponse(), currentTransactionId);
             }
             else
             {
@@ -259,7 +259,7 @@ namespace PaymentGatewaySwipe
                 // Marked complete before the approval is sent, so a card-removed event that
                 // follows is treated as safe.
                 transactionComplete = true;
-                new Thread(() => cylelorComLibrary.SendAuthApproved(currentTransactionId, authCode))
+                new Thread(() => cylelorComLibrary.sendAuthApproved(currentTransactionId, authCode))
                     .Start();
             }
         }
@@ -281,7 +281,7 @@ namespace PaymentGatewaySwipe
             serverResponse.parseGatewayResponse(TransactionInfo.gatewayResponse);
             currentTransactionId = serverResponse.getTransactionId();
 
-            new Thread(() => cylelorComLibrary.SendAuthDeclined(currentTransactionId, null, "05"))
+            new Thread(() => cylelorComLibrary.sendAuthDeclined(currentTransactionId, null, "05"))
                 .Start();
 
             lcdText.Message = FormatString(LCDTextMessage.Declined.ToString());
@@ -292,7 +292,7 @@ namespace PaymentGatewaySwipe
         {
             // currentTransAmount already holds cents, so "0" formatting sends a whole number, e.g.
             // 1234.
-            cylelorComLibrary.SetAmount(currentTransAmount.ToString("0"));
+            cylelorComLibrary.setAmount(currentTransAmount.ToString("0"));
 
             lcdText.Message = FormatString(LCDTextMessage.WaitingForUser.ToString());
             deviceManager.OnChangeLCDText(lcdText);
@@ -307,9 +307,9 @@ namespace PaymentGatewaySwipe
         {
             try
             {
-                cylelorComLibrary.IsDeviceCompatible();
+                cylelorComLibrary.isDeviceCompatible();
             }
-            catch (TerminalSdkCompatibilityException)
+            catch (TerminalSDKCompatibilityException)
             {
                 updateTerminalConfiguration();
             }
@@ -325,7 +325,7 @@ namespace PaymentGatewaySwipe
                 string currentExecutableDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
                 string terminalConfigFilePath = Path.Combine(currentExecutableDirectory, terminalConfigfFileName);
                 terminalConfigFilePath = new Uri(terminalConfigFilePath).LocalPath;
-                cylelorComLibrary.PutFile(terminalConfigFilePath);
+                cylelorComLibrary.putFile(terminalConfigFilePath);
                 // by doing this we forces a full deviceInitialize routine
                 protectDeviceBootCallFromMultipleThreads = false;
                 isPresent = false;
@@ -350,11 +350,11 @@ namespace PaymentGatewaySwipe
                     var sybenoDeviceClassifier = new SybenoDeviceClassifier();
                     var sdkToBeUsed = sybenoDeviceClassifier.GetSdkToUseForConnectedDevice();
                     
-                    if (sdkToBeUsed == SdkVersion.RbaSdk)
+                    if (sdkToBeUsed == SdkVersion.Legacy)
                     {
                         setComPortConfigurations();
 
-                        if (cylelorComLibrary.Connect())
+                        if (cylelorComLibrary.connect())
                         {
                             if (!setDeviceConfigurations())
                                 return false;
@@ -410,7 +410,7 @@ namespace PaymentGatewaySwipe
                 isPresent = false;
                 lcdText.Message = FormatString(LCDTextMessage.ReaderNotFound.ToString());
                 deviceManager.OnChangeLCDText(lcdText);
-                cylelorComLibrary.SleepTerm();
+                cylelorComLibrary.sleepTerm();
             }
 
             PostConnectionCompletion();
@@ -429,7 +429,7 @@ namespace PaymentGatewaySwipe
         protected override bool setDeviceConfigurations()
         {
             disableOnlinePINSupport();
-            cylelorComLibrary.SetPinBypassOn();
+            cylelorComLibrary.setPinBypassOn();
 
             // The stored option is overwritten with the gateway's answer whenever they differ.
             // Because IsEMVSupported returns false when the query fails, a failed query also turns
@@ -441,20 +441,20 @@ namespace PaymentGatewaySwipe
                 Options.WriteKey("check_accept_emv", acceptEMV.ToString());
             }
             if (acceptEMV)
-                cylelorComLibrary.EnableEmvContactEntryType();
+                cylelorComLibrary.enableEMVContactEntryType();
             else
-                cylelorComLibrary.DisableEmvContactEntryType();
+                cylelorComLibrary.disableEMVContactEntryType();
 
-            cylelorComLibrary.DisableNfcEntryType();
+            cylelorComLibrary.disableNFCEntryType();
 
             if (sybenoCollectionMode == DeviceManager.CollectionMode.KeyIn)
-                cylelorComLibrary.EnableKeyEntryType(true);
+                cylelorComLibrary.enableKeyEntryType(true);
             else
-                cylelorComLibrary.DisableKeyEntryType();
+                cylelorComLibrary.disableKeyEntryType();
 
             Options.ResetTransactionTypeForEmvDevices();
 
-            if (cylelorComLibrary.SetTerminalOnline())
+            if (cylelorComLibrary.setTerminalOnline())
             {
                 protectDeviceBootCallFromMultipleThreads = true;
                 deviceInitialized = true;
@@ -485,7 +485,7 @@ namespace PaymentGatewaySwipe
 
             deviceManager.deviceBuffer.Add("emv_device", "sybeno_rba");
 
-            cylelorComLibrary.StartNewTrans();
+            cylelorComLibrary.startNewTrans();
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PaymentGateway.EmvSdk;
+using EVTAVIA;
 
 namespace PaymentGatewaySwipe
 {

@@ -1,18 +1,13 @@
 using System;
 using System.Security.AccessControl;
-using Creditcall.ChipDna.ClientNet;
 using PaymentGatewaySwipe.Properties;
 using System.IO;
 using System.Windows.Forms;
 using System.Web;
 using StringWriter = System.IO.StringWriter;
-using PaymentGatewaySwipe.model;
-using SwitchControlLibrary;
-using PaymentGateway;
 using PaymentGatewaySwipe;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
-using PaymentGateway.Payment;
 
 
 namespace PaymentGatewaySwipe{

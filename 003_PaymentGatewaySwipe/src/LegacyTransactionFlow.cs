@@ -6,9 +6,6 @@ using System.Reflection;
 using System.Threading;
 using System.Web;
 using System.Windows.Forms;
-using Creditcall.ChipDna.ClientNet;
-using PaymentGatewaySwipe.model;
-using SwitchControlLibrary;
 using System.Diagnostics;
 
 namespace PaymentGatewaySwipe

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Security.AccessControl;
-using Creditcall.ChipDna.ClientNet;
 using System.Diagnostics;
 
 namespace PaymentGatewaySwipe

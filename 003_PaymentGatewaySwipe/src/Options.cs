@@ -10,7 +10,6 @@ using System.Net.NetworkInformation;
 using System.Management;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using PG_EMV_SDK;
 namespace PaymentGatewaySwipe
 {
     public partial class Options : Form

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Management;
-using Creditcall.ChipDna.ClientLib;
 using PaymentGatewaySwipe.ChipDna;
 using System.Windows.Forms;
 

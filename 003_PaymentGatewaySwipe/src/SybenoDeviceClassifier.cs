@@ -1,5 +1,4 @@
-using PaymentGateway;
-using PaymentGateway.EmvSdk;
+using EVTAVIA;
 using RBA_SDK;
 
 namespace PaymentGatewaySwipe
@@ -26,31 +25,31 @@ namespace PaymentGatewaySwipe
         public SdkVersion GetSdkToUseForConnectedDevice()
         {
             Log.Debug("Connecting to GW SDK to check device config.");
-            PaymentGatewaySybenoDeviceCom comLibrary = new PaymentGatewaySybenoDeviceCom();
+            CylelorSybenoDeviceCom comLibrary = new CylelorSybenoDeviceCom();
 
             // Port settings are applied only to a port that is not open. Connect below is tried
             // whether or not they could be applied.
-            if ( comLibrary.GetCommState() != TermState.OPEN )
+            if ( comLibrary.getCommState() != termState.connected )
             {
                 setComPortConfigurations( comLibrary );
             }
 
-            if ( comLibrary.Connect() )
+            if ( comLibrary.connect() )
             {
                 Log.Debug("Connected to GW SDK.");
-                var configVersions = comLibrary.GetConfigVersions();           
+                var configVersions = comLibrary.getConfigVersions();           
 
                 Log.Debug("Disconnecting GW SDK");
                 // The terminal is put to sleep right after reading, so the port is released before
                 // the result is decided.
-                comLibrary.SleepTerm();
+                comLibrary.sleepTerm();
 
                 if ( configVersions.Count > 0 )
                 {
                     // If the key is absent, configDescription stays null. Null matches neither
                     // description, so the result is Unknown.
                     configVersions.TryGetValue(
-                        PaymentGatewaySybenoDeviceCom.PaymentGatewayDeviceConfigVar.CONFIG_DESCRIPTION,
+                        CylelorSybenoDeviceCom.CYLELOR_DEVICE_CONFIG_VAR.DESCRIPTION,
                         out string configDescription );
 
                     if ( configDescription == GatewaySdkTerminalConfigDescription )
@@ -78,15 +77,15 @@ namespace PaymentGatewaySwipe
         /// Returns false when no COM port is found in the registry or the device cannot be
         /// initialised. The port settings are left unchanged in that case.
         /// </summary>
-        protected bool setComPortConfigurations(PaymentGatewaySybenoDeviceCom cylelorComLibrary)
+        protected bool setComPortConfigurations(CylelorSybenoDeviceCom cylelorComLibrary)
         {
             var comPort = findComPort();
             if (comPort != null)
             {
-                ERROR_ID errorId = cylelorComLibrary.InitializeDevice(null, null);
-                if (errorId == ERROR_ID.NO_ERROR)
+                ERROR_ID errorId = cylelorComLibrary.initializeDevice(null, null);
+                if (errorId == ERROR_ID.NONE)
                 {
-                    cylelorComLibrary.SetComPortInfo(comPort, ComBaudRate, ComDatabits, ComParity, ComStpBits, ComFlowControl);
+                    cylelorComLibrary.setComPortInfo(comPort, ComBaudRate, ComDatabits, ComParity, ComStpBits, ComFlowControl);
                     return true;
                 }
             }

@@ -496,7 +496,7 @@ namespace IPADLib
             buf[0] = 0x0D; //SEND TRAN DATA
             buf[1] = 0x01; // opensesion
             buf[2] = (byte)AcctNum.Length; // 
-            qbuf = enc.GetBytes(AcctNum, 0, AcctNum.Length);
+            qbuf = enc.GetBytes(AcctNum);
             Array.Copy(qbuf, 0, buf, 3, qbuf.Length);
             SendCommand(buf);
         }
@@ -524,7 +524,7 @@ namespace IPADLib
             else
                 buf[3] = (byte)amountType;
             // convert the string to byte array
-            qbuf = enc.GetBytes(amount, 0, amount.Length);
+            qbuf = enc.GetBytes(amount);
             Array.Copy(qbuf, 0, buf, 4, qbuf.Length);
             SendCommand(buf);
         }

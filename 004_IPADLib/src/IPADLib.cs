@@ -66,7 +66,8 @@ namespace IPADLib
     public enum AmountType : byte
     {
         Credit = 0,
-        Debit = 1
+        Debit = 1,
+        AmountTotal = 2
     }
     public enum CardStatus : byte
     {
@@ -140,6 +141,9 @@ namespace IPADLib
         Processing,
         PleaseWait,
         HandsOff,
+        CardRead,
+        AmountConfirmed,
+        InsertCard,
         User = 0xFF,
         Bitmap1 = 0x80,
         Bitmap2 = 0x81,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PaymentGatewaySwipe;
-using Creditcall.ChipDna.ClientLib;
 
 namespace PaymentGatewaySwipe.ChipDna
 {

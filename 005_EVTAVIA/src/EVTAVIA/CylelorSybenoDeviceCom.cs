@@ -409,6 +409,8 @@ namespace EVTAVIA
             string minCompatibleRBAVer = getCustomVariable(CYLELOR_DEVICE_CONFIG_VAR.MIN_COMPATIBLE_RBA_VERSION).Trim();
             configVersions.Add(CYLELOR_DEVICE_CONFIG_VAR.MIN_COMPATIBLE_RBA_VERSION, minCompatibleRBAVer);
 
+            configVersions.Add(CYLELOR_DEVICE_CONFIG_VAR.DESCRIPTION, getCustomVariable(CYLELOR_DEVICE_CONFIG_VAR.DESCRIPTION).Trim());
+
             return configVersions;
         }
         public Boolean isDeviceCompatible()
@@ -1884,7 +1886,7 @@ namespace EVTAVIA
                         // final tag list and a receipt.
                         if (currentTransactionId != "")
                         {
-                            updateTransactionRequested(emvListStringCommit);
+                            updateTransactionRequested(emvListStringCommit, "");
                             this.getReciept();
 
                         }

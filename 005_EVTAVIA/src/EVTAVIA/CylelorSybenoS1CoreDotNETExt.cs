@@ -36,7 +36,7 @@ namespace EVTAVIA
     /// Called when a transaction is being confirmed. This might not happen if the EMV auth failed
     /// </summary>
     /// <param name="EMVConrfirmTags"></param>
-    public delegate void updateTransactionDelegate(string EMVConrfirmTags);
+    public delegate void updateTransactionDelegate(string EMVConrfirmTags, string Signature);
     /// <summary>
     /// Called when an amount is rejected. This might have occurred because the amount requested was unacceptable, 
     /// or timed out.

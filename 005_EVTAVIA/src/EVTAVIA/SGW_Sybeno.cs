@@ -271,7 +271,7 @@ namespace EVTAVIA
             bool bRetVal;
 
             rbaErrorID = CylelorComLibrary.initializeDevice(traceLogger,pinpadLogger);
-            if (rbaErrorID == RBA_SDK.ERROR_ID.ERROR_NONE)
+            if (rbaErrorID == RBA_SDK.ERROR_ID.NONE)
             {
                 // Fixed serial settings: 115200 baud and 8 data bits. The stop-bit, parity and
                 // flow-control values are SDK codes, passed through as they are.
@@ -578,7 +578,7 @@ namespace EVTAVIA
         /// to verify they wish to proceed.
         /// </summary>
         /// <param name="EMVConrfirmTags">Tags to confirm and send to the gateway</param>
-        protected abstract void updateTransactionRequested(string EMVConrfirmTags);
+        protected abstract void updateTransactionRequested(string EMVConrfirmTags, string Signature);
         /// <summary>
         /// Delegate called when an amount is rejected
         /// </summary>
