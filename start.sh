@@ -1,12 +1,20 @@
 #!/usr/bin/env bash
-# Builds SwIPe and starts it under Mono, under Xvfb when there is no display.
+# Builds SwIPe, starts the gateway stand-in on localhost, points the program at it and starts the
+# program under Mono (under Xvfb when there is no display). The stand-in stops with the program.
 set -euo pipefail
 cd "$(dirname "$0")"
+port=${SWIPE_GATEWAY_PORT:-8443}
 dotnet build SwIPe.sln -v q -nologo
+gateway=stubs/Gateway/bin/Debug/net10.0
+dotnet "$gateway/Gateway.dll" --urls "https://localhost:$port" &
+trap 'kill $! 2>/dev/null' EXIT
+for _ in $(seq 50); do [ -f "$gateway/cert.pem" ] && break; sleep 0.2; done
+cert-sync --user --quiet "$gateway/cert.pem"
+csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(\"SOFTWARE\\\\Gateway Services\\\\Payment Gateway Swipe\").SetValue(\"gateway_url\", \"localhost:$port\");"
 export MONO_IOMAP=all
 cd 003_PaymentGatewaySwipe/bin/Debug/net48
 if [ -n "${DISPLAY:-}" ]; then
-    exec mono PaymentGatewaySwipe.exe
+    mono PaymentGatewaySwipe.exe
 else
-    exec xvfb-run -a mono PaymentGatewaySwipe.exe
+    xvfb-run -a mono PaymentGatewaySwipe.exe
 fi

@@ -35,7 +35,7 @@ namespace PaymentGatewaySwipe{
         static GatewayInfo()
         {
             gatewayTitle = "CYLELOR";
-            gatewayUrl = "secure.gateway.example";
+            gatewayUrl = Options.ReadKey("gateway_url") ?? "secure.gateway.example";
             Log.Debug("Gateway Url: " + gatewayUrl.ToString());
 
         }

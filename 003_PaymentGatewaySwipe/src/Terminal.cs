@@ -54,9 +54,16 @@ namespace PaymentGatewaySwipe
             chipDnaFlow = new ChipDnaTransactionFlow(this);
             transactionFlow = legacyFlow;
 
-            foreach (string warning in ChipDnaDeviceFiles.EnsureProvisioned(ChipDnaDirectory.GetTemplateDirectory(), ChipDnaDirectory.GetUserDirectory()))
+            try
             {
-                Log.Write("Device server files: " + warning);
+                foreach (string warning in ChipDnaDeviceFiles.EnsureProvisioned(ChipDnaDirectory.GetTemplateDirectory(), ChipDnaDirectory.GetUserDirectory()))
+                {
+                    Log.Write("Device server files: " + warning);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Write("The device server files could not be provisioned:\r\n" + e.ToString());
             }
 
             foreach (KeyValuePair<string, string> failure in transactionFlow.RegisterDevices())
@@ -89,7 +96,7 @@ namespace PaymentGatewaySwipe
 
             labelLCD = new Label { Location = new Point(10, 10), Size = new Size(280, 40), BorderStyle = BorderStyle.Fixed3D, TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.Honeydew };
             labelAmount = new Label { Location = new Point(10, 55), Size = new Size(280, 30), BorderStyle = BorderStyle.FixedSingle, TextAlign = ContentAlignment.MiddleRight, Font = new Font(FontFamily.GenericSansSerif, 14F), BackColor = Color.White };
-            labelProtected = new Label { Location = new Point(10, 90), Size = new Size(180, 20), Text = "Protected mode: encrypted readers only", Visible = false };
+            labelProtected = new Label { Location = new Point(10, 90), Size = new Size(180, 20), Text = "Protected mode", Visible = false };
             checkBoxKeyIn = new CheckBox { Location = new Point(200, 90), Size = new Size(90, 20), Text = "Key In" };
             checkBoxKeyIn.CheckedChanged += checkBoxKeyIn_CheckedChanged;
             Controls.AddRange(new Control[] { labelLCD, labelAmount, labelProtected, checkBoxKeyIn });
@@ -100,7 +107,7 @@ namespace PaymentGatewaySwipe
                 int position = digit == 0 ? 10 : digit - 1;
                 AddKeypadButton(digit.ToString(), digitImages[digit], 10 + (position % 3) * 70, 120 + (position / 3) * 50, Keypad_Click);
             }
-            AddKeypadButton(".", Resources.dot_up, 80, 270, Keypad_Click);
+            AddKeypadButton(".", Resources.dot_up, 10, 270, Keypad_Click);
             AddKeypadButton("Clear", Resources.clear_up, 150, 270, (s, e) => SetAmountText(""));
             buttonCharge = AddKeypadButton("Charge", Resources.charge_up, 220, 120, buttonCharge_Click);
             buttonCharge.Height = 190;

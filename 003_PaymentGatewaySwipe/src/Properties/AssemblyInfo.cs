@@ -9,3 +9,4 @@ using System.Runtime.InteropServices;
 [assembly: Guid("5b0c8a0e-3f4d-4b7e-9a61-2d8e4c7f1a93")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SwIPe.Tests")]

@@ -1,0 +1,215 @@
+// Stand-in for the payment gateway: a small HTTPS server on localhost that signs merchants in and
+// answers the query API from the accounts in accounts.json. Everything it receives is appended to
+// received.log beside it. Its certificate (cert.pem) is made on the first start; the start script
+// and the tests make Mono trust it with cert-sync.
+using System.Collections.Concurrent;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Xml.Linq;
+
+string home = AppContext.BaseDirectory;
+var accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(home, "accounts.json"))).AsArray()
+    .Select(a => a.AsObject()).ToDictionary(a => (string)a["username"]);
+var failures = new ConcurrentDictionary<string, int>();
+var lockedUntil = new ConcurrentDictionary<string, DateTime>();
+var challenges = new ConcurrentDictionary<string, Challenge>();
+var usedCodes = new ConcurrentDictionary<string, bool>();
+const int MaxFailures = 5, CodeAttempts = 3;
+var lockOut = TimeSpan.FromMinutes(5);
+var received = Path.Combine(home, "received.log");
+
+var builder = WebApplication.CreateBuilder(args);
+var certificate = LoadOrMakeCertificate(home);
+builder.WebHost.ConfigureKestrel(o => o.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
+builder.Logging.SetMinimumLevel(LogLevel.Warning);
+var app = builder.Build();
+
+app.MapPost("/api/login.php", async (HttpRequest request) =>
+{
+    var form = await Received(request);
+    string username = form["username"], password = form["password"];
+    if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
+        return Reply(new { status = "invalid_request", error = "username_and_password_required" });
+    if (IsLocked(username, out int wait))
+        return Reply(new { status = "locked_out", retry_after = wait });
+    if (!accounts.TryGetValue(username, out var account) || (string)account["password"] != password)
+        return Failed(username, "invalid_credentials");
+    failures.TryRemove(username, out _);
+    if (Flag(account, "password_expired"))
+        return Reply(new { status = "password_expired" });
+    if (Flag(account, "enrollment_required"))
+        return Reply(new { status = "enrollment_required" });
+    if (account["totp_secret"] == null)
+        return Reply(new { status = "ok", security_key = (string)account["security_key"] });
+    return Reply(new { status = "mfa_required", challenge_token = NewChallenge(username, CodeAttempts) });
+});
+
+app.MapPost("/api/login_verify.php", async (HttpRequest request) =>
+{
+    var form = await Received(request);
+    string token = form["challenge_token"], code = form["code"];
+    if (string.IsNullOrEmpty(token) || string.IsNullOrEmpty(code))
+        return Reply(new { status = "invalid_request", error = "challenge_token_and_code_required" });
+    if (!challenges.TryRemove(token, out var challenge) || challenge.Expires < DateTime.UtcNow)
+        return Reply(new { status = "challenge_expired" });
+    if (IsLocked(challenge.Username, out int wait))
+        return Reply(new { status = "locked_out", retry_after = wait });
+
+    var account = accounts[challenge.Username];
+    long step = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30;
+    bool reused = usedCodes.ContainsKey(challenge.Username + ":" + code);
+    bool valid = !reused && Enumerable.Range(-1, 3).Any(d => Totp((string)account["totp_secret"], step + d) == code);
+    if (valid)
+    {
+        usedCodes[challenge.Username + ":" + code] = true;
+        failures.TryRemove(challenge.Username, out _);
+        return Reply(new { status = "ok", security_key = (string)account["security_key"] });
+    }
+
+    int left = challenge.AttemptsLeft - 1;
+    if (left <= 0)
+    {
+        lockedUntil[challenge.Username] = DateTime.UtcNow + lockOut;
+        return Reply(new { status = "locked_out", retry_after = (int)lockOut.TotalSeconds, error = "too_many_codes" });
+    }
+    return Reply(new { status = "mfa_failed", challenge_token = NewChallenge(challenge.Username, left), reused_code = reused, attempts_remaining = left });
+});
+
+app.MapPost("/api/query.php", async (HttpRequest request) =>
+{
+    var form = await Received(request);
+    var account = accounts.Values.FirstOrDefault(a => (string)a["security_key"] == form["security_key"]);
+    if (account == null)
+        return Xml(new XElement("error_response", "Authentication Failed"));
+
+    switch (form["report_type"])
+    {
+        case "profile":
+            return Xml(Profile(account, request.Host.ToString()));
+        case "gateway_processors":
+            return Xml(new XElement("gateway_processors", new XElement("processor",
+                new XElement("emv_support", Flag(account, "emv_support") ? "true" : "false"))));
+        case "session_api_key":
+            return Xml(new XElement("root", new XElement("session_api_key", (string)account["security_key"])));
+        default:
+            return Xml(new XElement("error_response", "Invalid report_type"));
+    }
+});
+
+app.Run();
+
+XElement Profile(JsonObject account, string host)
+{
+    var gateway = account["gateway"]?.AsObject();
+    var merchant = new XElement("merchant",
+        new XElement("protected", Flag(account, "protected") ? "true" : "false"),
+        new XElement("is_gateway", gateway != null ? "true" : "false"),
+        new XElement("account_status", (string)account["account_status"] ?? "active"),
+        new XElement("test_mode_enabled", Flag(account, "test_mode") ? "true" : "false"));
+    if (gateway != null)
+    {
+        merchant.Add(new XElement("gateway",
+            gateway.Select(p => new XElement(p.Key, (string)p.Value)),
+            new XElement("gateway_url", host)));
+    }
+    merchant.Add(new XElement("merchant_defined_fields",
+        (account["merchant_defined_fields"]?.AsArray() ?? new JsonArray()).Select(f => new XElement("field",
+            new XAttribute("id", (string)f["id"]),
+            new XElement("name", (string)f["name"]),
+            new XElement("type", (string)f["type"]),
+            (f["values"]?.AsArray() ?? new JsonArray()).Select(v => new XElement("value", (string)v))))));
+    return new XElement("nm_response", merchant);
+}
+
+async Task<DefaultingDictionary> Received(HttpRequest request)
+{
+    var form = (await request.ReadFormAsync()).ToDictionary(f => f.Key, f => f.Value.ToString());
+    var record = new Dictionary<string, object> { ["time"] = DateTime.UtcNow, ["path"] = request.Path.ToString(), ["form"] = form };
+    lock (received)
+    {
+        File.AppendAllText(received, JsonSerializer.Serialize(record) + "\n");
+    }
+    return new DefaultingDictionary(form);
+}
+
+IResult Failed(string username, string status)
+{
+    if (failures.AddOrUpdate(username, 1, (_, n) => n + 1) >= MaxFailures)
+    {
+        failures.TryRemove(username, out _);
+        lockedUntil[username] = DateTime.UtcNow + lockOut;
+    }
+    return Reply(new { status });
+}
+
+bool IsLocked(string username, out int wait)
+{
+    wait = lockedUntil.TryGetValue(username, out var until) ? (int)Math.Ceiling((until - DateTime.UtcNow).TotalSeconds) : 0;
+    return wait > 0;
+}
+
+string NewChallenge(string username, int attemptsLeft)
+{
+    string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+    challenges[token] = new Challenge(username, attemptsLeft, DateTime.UtcNow.AddMinutes(5));
+    return token;
+}
+
+static bool Flag(JsonObject account, string name) => account[name] is JsonValue v && v.GetValue<bool>();
+
+static IResult Reply(object body) => Results.Json(body);
+
+static IResult Xml(XElement body) => Results.Text(body.ToString(), "text/xml", Encoding.UTF8);
+
+// RFC 6238 with SHA-1, 30 s steps and six digits, from a base32 secret
+static string Totp(string base32Secret, long step)
+{
+    var key = new List<byte>();
+    int buffer = 0, bits = 0;
+    foreach (char c in base32Secret.TrimEnd('=').ToUpperInvariant())
+    {
+        buffer = (buffer << 5) | "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c);
+        bits += 5;
+        if (bits >= 8)
+        {
+            key.Add((byte)(buffer >> (bits - 8)));
+            bits -= 8;
+        }
+    }
+    byte[] counter = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(step));
+    byte[] hash = HMACSHA1.HashData(key.ToArray(), counter);
+    int offset = hash[^1] & 0x0F;
+    int binary = ((hash[offset] & 0x7F) << 24) | (hash[offset + 1] << 16) | (hash[offset + 2] << 8) | hash[offset + 3];
+    return (binary % 1_000_000).ToString("D6");
+}
+
+static X509Certificate2 LoadOrMakeCertificate(string folder)
+{
+    string pfx = Path.Combine(folder, "cert.pfx");
+    if (!File.Exists(pfx))
+    {
+        using var rsa = RSA.Create(2048);
+        var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddDnsName("localhost");
+        names.AddIpAddress(IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+        using var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(5));
+        File.WriteAllBytes(pfx, made.Export(X509ContentType.Pfx));
+        File.WriteAllText(Path.Combine(folder, "cert.pem"), made.ExportCertificatePem());
+    }
+    return X509CertificateLoader.LoadPkcs12FromFile(pfx, null);
+}
+
+record Challenge(string Username, int AttemptsLeft, DateTime Expires);
+
+// A missing form field reads as null
+class DefaultingDictionary(Dictionary<string, string> fields) : Dictionary<string, string>(fields)
+{
+    public new string this[string key] => TryGetValue(key, out var value) ? value : null;
+}
