@@ -1,7 +1,8 @@
 // Stand-in for the payment gateway: a small HTTPS server on localhost that signs merchants in and
 // answers the query API from the accounts in accounts.json. Everything it receives is appended to
-// received.log beside it. Its certificate (cert.pem) is made on the first start; the start script
-// and the tests make Mono trust it with cert-sync.
+// received.log beside it. Its certificate (cert.pem, for localhost, with a subject of its own so that
+// Mono's store keeps it beside those of other copies) is made on the first start; the start script and
+// the tests make Mono trust it with cert-sync.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -193,7 +194,7 @@ static X509Certificate2 LoadOrMakeCertificate(string folder)
     if (!File.Exists(pfx))
     {
         using var rsa = RSA.Create(2048);
-        var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var request = new CertificateRequest("CN=SwIPe gateway stand-in " + Convert.ToHexString(RandomNumberGenerator.GetBytes(4)), rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var names = new SubjectAlternativeNameBuilder();
         names.AddDnsName("localhost");
         names.AddIpAddress(IPAddress.Loopback);
