@@ -9,7 +9,7 @@ gateway=stubs/Gateway/bin/Debug/net10.0
 dotnet "$gateway/Gateway.dll" --urls "https://localhost:$port" &
 trap 'kill $! 2>/dev/null' EXIT
 for _ in $(seq 50); do [ -f "$gateway/cert.pem" ] && break; sleep 0.2; done
-cert-sync --user --quiet "$gateway/cert.pem"
+cert-sync --quiet --user "$gateway/cert.pem"
 csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(\"SOFTWARE\\\\Gateway Services\\\\Payment Gateway Swipe\").SetValue(\"gateway_url\", \"localhost:$port\");"
 export MONO_IOMAP=all
 cd 003_PaymentGatewaySwipe/bin/Debug/net48

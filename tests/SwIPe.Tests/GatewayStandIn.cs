@@ -32,7 +32,7 @@ namespace SwIPe.Tests
             {
                 Thread.Sleep(200);
             }
-            Process.Start(new ProcessStartInfo("cert-sync", "--user --quiet \"" + Path.Combine(Folder, "cert.pem") + "\"") { UseShellExecute = false }).WaitForExit();
+            Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(Folder, "cert.pem") + "\"") { UseShellExecute = false }).WaitForExit();
 
             GatewayInfo.gatewayUrl = Host;
             Authenticate.queryUri = "https://" + Host + "/api/query.php";
