@@ -161,10 +161,14 @@ namespace AlnoVia
         /// </summary>
         protected int FindUnusedCompPort()
         {
+            return FindUnusedCompPort(SerialPort.GetPortNames());
+        }
+
+        protected static int FindUnusedCompPort(string[] currentPortNames)
+        {
             int portNumber = MinPortNumber;
             bool foundUnusedPort = false;
 
-            string[] currentPortNames = SerialPort.GetPortNames();
             if (currentPortNames.Length > 0)
             {
                 while (portNumber <= MaxPortNumber)
