@@ -1,5 +1,7 @@
-// Stand-in for the payment gateway: a small HTTPS server on localhost that signs merchants in and
-// answers the query API from the accounts in accounts.json. Everything it receives is appended to
+// Stand-in for the payment gateway: a small HTTPS server on localhost that signs merchants in,
+// answers the query API from the accounts in accounts.json and takes transactions: a sale or
+// authorisation is approved for a known key, a positive amount and a card whose number passes the
+// Luhn check and has not expired; a bad card is declined and anything else is an error. Everything it receives is appended to
 // received.log beside it. Its certificate (cert.pem, for localhost, with a subject of its own so that
 // Mono's store keeps it beside those of other copies) is made on the first start; the start script and
 // the tests make Mono trust it with cert-sync.
@@ -101,6 +103,61 @@ app.MapPost("/api/query.php", async (HttpRequest request) =>
     }
 });
 
+var transactions = new ConcurrentDictionary<string, Dictionary<string, string>>();
+var customers = new ConcurrentDictionary<string, Dictionary<string, string>>();
+
+app.MapPost("/api/transact.php", async (HttpRequest request) =>
+{
+    var form = await Received(request);
+    var account = accounts.Values.FirstOrDefault(a => (string)a["security_key"] == form["security_key"]
+        || ((string)a["username"] == form["username"] && (string)a["password"] == form["password"]));
+    if (account == null)
+        return Answer(3, "Authentication Failed", "300");
+
+    string type = form["type"];
+    if (type == "update" || type == "void" || type == "capture")
+    {
+        if (form["transaction_id"] == null || !transactions.TryGetValue(form["transaction_id"], out var original) || original["account"] != (string)account["username"])
+            return Answer(3, "Transaction not found REFID:" + form["transaction_id"], "300");
+        if (type == "capture" && original["type"] != "auth")
+            return Answer(3, "Only authorizations can be captured", "300");
+        original[type] = DateTime.UtcNow.ToString("o");
+        return Answer(1, type == "update" ? "Transaction updated" : type == "void" ? "Transaction Void Successful" : "SUCCESS", "100", form["transaction_id"]);
+    }
+
+    string card = CardNumber(form, out string expiry);
+    bool hasEncryptedCard = new[] { "encrypted_track_2", "magnesafe_track_2", "encrypted_data", "emv_tags" }.Any(k => !string.IsNullOrEmpty(form[k]));
+    if (card == null && !hasEncryptedCard)
+        return Answer(3, "No card data was given", "300");
+
+    if (form["customer_vault"] == "add_customer" && type == null)
+    {
+        string vaultId = form["customer_vault_id"] ?? Convert.ToHexString(RandomNumberGenerator.GetBytes(5));
+        customers[vaultId] = new Dictionary<string, string>(form) { ["account"] = (string)account["username"] };
+        return Answer(1, "Customer Added", "100", extra: "&customer_vault_id=" + WebUtility.UrlEncode(vaultId));
+    }
+    if (type != "sale" && type != "auth")
+        return Answer(3, "Invalid Transaction Type REFID:" + type, "300");
+    if (!decimal.TryParse(form["amount"], System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out decimal amount) || amount <= 0)
+        return Answer(3, "Invalid amount REFID:" + form["amount"], "300");
+
+    string id = (10000000 + transactions.Count + 1).ToString();
+    var transaction = new Dictionary<string, string>(form) { ["account"] = (string)account["username"], ["type"] = type };
+    transactions[id] = transaction;
+    if (card != null && (!Luhn(card) || Expired(expiry)))
+        return Answer(2, Expired(expiry) ? "Expired card" : "Invalid card number", "200", id);
+
+    string authCode = Convert.ToHexString(RandomNumberGenerator.GetBytes(3));
+    string customerAdded = "";
+    if (form["customer_vault"] == "add_customer")
+    {
+        string vaultId = form["customer_vault_id"] ?? Convert.ToHexString(RandomNumberGenerator.GetBytes(5));
+        customers[vaultId] = transaction;
+        customerAdded = "&customer_vault_id=" + WebUtility.UrlEncode(vaultId);
+    }
+    return Answer(1, "SUCCESS", "100", id, authCode, customerAdded);
+});
+
 app.Run();
 
 XElement Profile(JsonObject account, string host)
@@ -158,6 +215,62 @@ string NewChallenge(string username, int attemptsLeft)
     string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
     challenges[token] = new Challenge(username, attemptsLeft, DateTime.UtcNow.AddMinutes(5));
     return token;
+}
+
+// The card number and expiry (YYMM) from plain tracks or keyed entry; null when there is none
+static string CardNumber(Dictionary<string, string> form, out string expiry)
+{
+    expiry = null;
+    form.TryGetValue("track_2", out string track2);
+    form.TryGetValue("track_1", out string track1);
+    var two = System.Text.RegularExpressions.Regex.Match(track2 ?? "", @"^;?(\d{12,19})=(\d{4})");
+    if (two.Success)
+    {
+        expiry = two.Groups[2].Value;
+        return two.Groups[1].Value;
+    }
+    var one = System.Text.RegularExpressions.Regex.Match(track1 ?? "", @"^%?B(\d{12,19})\^[^^]*\^(\d{4})");
+    if (one.Success)
+    {
+        expiry = one.Groups[2].Value;
+        return one.Groups[1].Value;
+    }
+    if (form.TryGetValue("ccnumber", out string keyed) && !string.IsNullOrEmpty(keyed) && form.TryGetValue("ccexp", out string ccexp) && ccexp?.Length == 4)
+    {
+        expiry = ccexp.Substring(2, 2) + ccexp.Substring(0, 2);
+        return keyed;
+    }
+    return null;
+}
+
+static bool Luhn(string number)
+{
+    int sum = 0;
+    for (int i = 0; i < number.Length; i++)
+    {
+        int digit = number[number.Length - 1 - i] - '0';
+        sum += i % 2 == 1 ? (digit * 2 > 9 ? digit * 2 - 9 : digit * 2) : digit;
+    }
+    return sum % 10 == 0;
+}
+
+static bool Expired(string yymm)
+{
+    if (yymm == null)
+        return false;
+    var endOfMonth = new DateTime(2000 + int.Parse(yymm.Substring(0, 2)), int.Parse(yymm.Substring(2, 2)), 1).AddMonths(1);
+    return endOfMonth <= DateTime.UtcNow;
+}
+
+IResult Answer(int response, string text, string code, string transactionId = "", string authCode = "", string extra = "")
+{
+    string reply = "response=" + response + "&responsetext=" + WebUtility.UrlEncode(text) + "&authcode=" + authCode
+        + "&transactionid=" + transactionId + "&response_code=" + code + extra;
+    lock (received)
+    {
+        File.AppendAllText(received, JsonSerializer.Serialize(new { time = DateTime.UtcNow, reply }) + "\n");
+    }
+    return Results.Text(reply, "text/plain");
 }
 
 static bool Flag(JsonObject account, string name) => account[name] is JsonValue v && v.GetValue<bool>();

@@ -145,7 +145,7 @@ namespace SwIPe.Tests
         }
 
         //  Signs in through the sign-in window as the merchant would, with the settings already stored
-        private static Authenticate SignedIn(string username)
+        internal static Authenticate SignedIn(string username)
         {
             foreach (string key in new[] { "user_name", "nickname", "number_of_receipts", "type_of_trans", "check_ESign", "check_mdf", "check_order_info", "require_level_2_fields", "check_accept_emv" })
             {
