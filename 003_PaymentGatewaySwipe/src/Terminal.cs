@@ -339,7 +339,7 @@ namespace PaymentGatewaySwipe
                 genericMessageDlgBox.Close();
                 genericMessageDlgBox = null;
             }
-            changeLCDText(Device.FormatString((checkBoxKeyIn.Checked ? LCDTextMessage.KeyInCard : LCDTextMessage.SwipeCard).ToString()));
+            HandleDeviceStatusChanged();
         }
 
         public void askForAmount()
@@ -459,17 +459,22 @@ namespace PaymentGatewaySwipe
 
         public void HandleDeviceStatusChanged()
         {
-            switch (deviceManager.getDeviceStatus())
+            changeLCDText(Device.FormatString(StatusMessage(deviceManager.getDeviceStatus(), checkBoxKeyIn.Checked).ToString()));
+        }
+
+        //  What the display asks for: a card when a usable reader is there, else why not
+        public static LCDTextMessage StatusMessage(DeviceManager.Status status, bool keyIn)
+        {
+            switch (status)
             {
-                case DeviceManager.Status.Disconnected:
-                    changeLCDText(Device.FormatString(LCDTextMessage.ReaderNotFound.ToString()));
-                    break;
+                case DeviceManager.Status.Connected:
+                    return keyIn ? LCDTextMessage.KeyInCard : LCDTextMessage.SwipeCard;
                 case DeviceManager.Status.InvalidDevice:
-                    changeLCDText(Device.FormatString(LCDTextMessage.InvalidDevice.ToString()));
-                    break;
+                    return LCDTextMessage.InvalidDevice;
                 case DeviceManager.Status.StartUp:
-                    changeLCDText(Device.FormatString(LCDTextMessage.PleaseWait.ToString()));
-                    break;
+                    return LCDTextMessage.PleaseWait;
+                default:
+                    return LCDTextMessage.ReaderNotFound;
             }
         }
 

@@ -24,6 +24,7 @@ namespace SwIPe.Tests
         {
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
             Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Gateway", "bin", configuration, "net10.0"));
+            File.Delete(Path.Combine(Folder, "received.log"));
             int port = FreePort();
             Host = "localhost:" + port;
             process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(Folder, "Gateway.dll") + "\" --urls https://" + Host) { UseShellExecute = false });

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using PaymentGatewaySwipe;
@@ -10,62 +11,98 @@ using Xunit;
 namespace SwIPe.Tests
 {
     [Collection("gateway")]
-    public class SaleTests
+    public class SaleTests : IDisposable
     {
+        private const string GoodCard = "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n";
         private readonly GatewayStandIn gateway;
+        private readonly string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
+        private readonly TestRegistry settings = new TestRegistry();
 
         public SaleTests(GatewayStandIn gateway)
         {
             this.gateway = gateway;
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0801:0002");
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", null);
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", null);
+            File.Delete(card);
+            settings.Dispose();
         }
 
         [Fact]
         public void SwipedSaleIsApprovedByTheGateway()
         {
-            string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
-            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0801:0002");
-            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
-            try
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
             {
-                using (new TestRegistry())
-                using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+                Terminal terminal = authenticate.FormSwipe;
+                Assert.Equal("Swipe Card", Lcd(terminal));
+                File.WriteAllText(card, GoodCard);
+                Assert.True(Pump(() => Lcd(terminal) == "Enter Amount"));
+                foreach (char key in "12.5")
                 {
-                    Terminal terminal = authenticate.FormSwipe;
-                    File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
-                    Assert.True(Pump(() => Lcd(terminal) == "Enter Amount"));
-
-                    foreach (char key in "12.5")
-                    {
-                        terminal.GetType().GetMethod("TypeAmount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(terminal, new object[] { key });
-                    }
-                    System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
-                    confirm.Tick += (s, e) =>
-                    {
-                        OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
-                        if (orderInfo != null)
-                        {
-                            StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
-                        }
-                    };
-                    confirm.Start();
-                    StartTests.Field<Button>(terminal, "buttonCharge").PerformClick();
-                    confirm.Dispose();
-
-                    string transactionId = Options.ReadKey("last_transaction_id");
-                    Assert.False(string.IsNullOrEmpty(transactionId));
-                    string log = File.ReadAllText(Path.Combine(gateway.Folder, "received.log"));
-                    Assert.Contains("\"amount\":\"12.50\"", log);
-                    Assert.Contains("\"track_2\":\";4111111111111111=30121010000000000000?\"", log);
-                    Assert.Contains("transactionid=" + transactionId + "\\u0026response_code=100", log);
-                    terminal.Dispose();
+                    terminal.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { key });
                 }
+                ConfirmOrderInfo(() => StartTests.Field<Button>(terminal, "buttonCharge").PerformClick());
+
+                string transactionId = Options.ReadKey("last_transaction_id");
+                Assert.False(string.IsNullOrEmpty(transactionId));
+                string log = File.ReadAllText(Path.Combine(gateway.Folder, "received.log"));
+                Assert.Contains("\"amount\":\"12.50\"", log);
+                Assert.Contains("\"track_2\":\";4111111111111111=30121010000000000000?\"", log);
+                Assert.Contains("transactionid=" + transactionId + "\\u0026response_code=100", log);
+                terminal.Dispose();
             }
-            finally
+        }
+
+        [Fact]
+        public void AddCustomerPutsTheSwipedCardInTheVault()
+        {
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant", "Add Customer"))
             {
-                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", null);
-                Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", null);
-                File.Delete(card);
+                Terminal terminal = authenticate.FormSwipe;
+                string log = Path.Combine(gateway.Folder, "received.log");
+                ConfirmOrderInfo(() =>
+                {
+                    File.WriteAllText(card, GoodCard.Replace("DOE/JOHN", "ROE/JANE"));
+                    Pump(() => File.ReadAllText(log).Contains("Customer\\u002BAdded"));
+                });
+                Assert.Contains("\"customer_vault\":\"add_customer\",\"track_1\":\"%B4111111111111111^ROE/JANE", File.ReadAllText(log));
+                Assert.Contains("Customer\\u002BAdded", File.ReadAllText(log));
+                terminal.Dispose();
             }
+        }
+
+        [Fact]
+        public void ProtectedAccountRefusesThePlainReader()
+        {
+            using (Authenticate authenticate = SignInTests.SignedIn("protected"))
+            {
+                Terminal terminal = authenticate.FormSwipe;
+                Assert.Equal("Invalid Device", Lcd(terminal));
+                File.WriteAllText(card, GoodCard);
+                Assert.False(Pump(() => Lcd(terminal) == "Enter Amount", TimeSpan.FromSeconds(3)));
+                terminal.Dispose();
+            }
+        }
+
+        private static void ConfirmOrderInfo(Action action)
+        {
+            System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
+            confirm.Tick += (s, e) =>
+            {
+                OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
+                if (orderInfo != null)
+                {
+                    StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
+                }
+            };
+            confirm.Start();
+            action();
+            confirm.Dispose();
         }
 
         internal static string Lcd(Terminal terminal)
@@ -73,10 +110,10 @@ namespace SwIPe.Tests
             return StartTests.Field<Label>(terminal, "labelLCD").Text;
         }
 
-        internal static bool Pump(Func<bool> done)
+        internal static bool Pump(Func<bool> done, TimeSpan? longest = null)
         {
             Stopwatch waited = Stopwatch.StartNew();
-            while (!done() && waited.Elapsed < TimeSpan.FromSeconds(20))
+            while (!done() && waited.Elapsed < (longest ?? TimeSpan.FromSeconds(20)))
             {
                 Application.DoEvents();
                 Thread.Sleep(20);

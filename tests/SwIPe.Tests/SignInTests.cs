@@ -145,12 +145,13 @@ namespace SwIPe.Tests
         }
 
         //  Signs in through the sign-in window as the merchant would, with the settings already stored
-        internal static Authenticate SignedIn(string username)
+        internal static Authenticate SignedIn(string username, string typeOfTransaction = "Sale")
         {
-            foreach (string key in new[] { "user_name", "nickname", "number_of_receipts", "type_of_trans", "check_ESign", "check_mdf", "check_order_info", "require_level_2_fields", "check_accept_emv" })
+            foreach (string key in new[] { "user_name", "nickname", "number_of_receipts", "check_ESign", "check_mdf", "check_order_info", "require_level_2_fields", "check_accept_emv" })
             {
-                Options.WriteKey(key, key == "type_of_trans" ? "Sale" : key == "check_accept_emv" || key == "require_level_2_fields" ? "False" : key.StartsWith("check_") ? "Unchecked" : "1");
+                Options.WriteKey(key, key == "check_accept_emv" || key == "require_level_2_fields" ? "False" : key.StartsWith("check_") ? "Unchecked" : "1");
             }
+            Options.WriteKey("type_of_trans", typeOfTransaction);
             Authenticate authenticate = new Authenticate();
             authenticate.Show();
             StartTests.Field<TextBox>(authenticate, "textUsername").Text = username;
