@@ -14,6 +14,13 @@ namespace PaymentGatewaySwipe
     {
         OposMSR_CCO.OPOSMSRClass USBHID;
 
+        public DeviceSecureMag()
+        {
+            USBHID = new OposMSR_CCO.OPOSMSRClass();
+            USBHID.DataEvent += USBHID_DataEvent;
+            USBHID.ErrorEvent += USBHID_ErrorEvent;
+        }
+
         public override bool isSignatureCaptureSupported()
         {
 			return false;	

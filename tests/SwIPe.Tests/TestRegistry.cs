@@ -2,6 +2,9 @@ using System;
 using Microsoft.Win32;
 using PaymentGatewaySwipe;
 
+// WinForms and fontconfig under Mono are not safe to use from several test threads at once
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SwIPe.Tests
 {
     /// <summary>
