@@ -40,13 +40,7 @@ namespace SwIPe.Tests
             {
                 Terminal terminal = authenticate.FormSwipe;
                 Assert.Equal("Swipe Card", Lcd(terminal));
-                File.WriteAllText(card, GoodCard);
-                Assert.True(Pump(() => Lcd(terminal) == "Enter Amount"));
-                foreach (char key in "12.5")
-                {
-                    terminal.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { key });
-                }
-                ConfirmOrderInfo(() => StartTests.Field<Button>(terminal, "buttonCharge").PerformClick());
+                SwipeAndCharge(terminal, "12.5", orderInfo => { });
 
                 string transactionId = Options.ReadKey("last_transaction_id");
                 Assert.False(string.IsNullOrEmpty(transactionId));
@@ -65,7 +59,7 @@ namespace SwIPe.Tests
             {
                 Terminal terminal = authenticate.FormSwipe;
                 string log = Path.Combine(gateway.Folder, "received.log");
-                ConfirmOrderInfo(() =>
+                ConfirmOrderInfo(orderInfo => { }, () =>
                 {
                     File.WriteAllText(card, GoodCard.Replace("DOE/JOHN", "ROE/JANE"));
                     Pump(() => File.ReadAllText(log).Contains("Customer\\u002BAdded"));
@@ -89,7 +83,40 @@ namespace SwIPe.Tests
             }
         }
 
-        private static void ConfirmOrderInfo(Action action)
+        [Fact]
+        public void OrderInfoAndMerchantDefinedFieldsGoWithTheSale()
+        {
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Options.WriteKey("check_order_info", CheckState.Checked);
+                Options.WriteKey("check_mdf", CheckState.Checked);
+                SwipeAndCharge(authenticate.FormSwipe, "3", orderInfo =>
+                {
+                    StartTests.Field<TextBox>(orderInfo, "textBoxOrderId").Text = "A-17";
+                    orderInfo.Controls.Find("merchant_defined_field_1", true)[0].Text = "Sales";
+                    ((CheckBox)orderInfo.Controls.Find("merchant_defined_field_2", true)[0]).Checked = true;
+                    ((ComboBox)orderInfo.Controls.Find("merchant_defined_field_3", true)[0]).SelectedItem = "South";
+                });
+                string log = File.ReadAllText(Path.Combine(gateway.Folder, "received.log"));
+                Assert.Contains("\"amount\":\"3.00\"", log);
+                Assert.Contains("\"order_id\":\"A-17\"", log);
+                Assert.Contains("\"merchant_defined_field_1\":\"Sales\",\"merchant_defined_field_2\":\"on\",\"merchant_defined_field_3\":\"South\"", log);
+                authenticate.FormSwipe.Dispose();
+            }
+        }
+
+        private void SwipeAndCharge(Terminal terminal, string amount, Action<OrderInfo> fill)
+        {
+            File.WriteAllText(card, GoodCard);
+            Assert.True(Pump(() => Lcd(terminal) == "Enter Amount"));
+            foreach (char key in amount)
+            {
+                terminal.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { key });
+            }
+            ConfirmOrderInfo(fill, () => StartTests.Field<Button>(terminal, "buttonCharge").PerformClick());
+        }
+
+        private static void ConfirmOrderInfo(Action<OrderInfo> fill, Action action)
         {
             System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
             confirm.Tick += (s, e) =>
@@ -97,6 +124,7 @@ namespace SwIPe.Tests
                 OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
                 if (orderInfo != null)
                 {
+                    fill(orderInfo);
                     StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
                 }
             };
