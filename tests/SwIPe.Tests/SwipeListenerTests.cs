@@ -31,6 +31,21 @@ namespace SwIPe.Tests
         }
 
         [Fact]
+        public void EncryptingMagtekReaderGivesMagneSafeFields()
+        {
+            using (SwipeListener listener = Listening("0801:0011"))
+            {
+                bool swiped = false;
+                listener.GotSwipe += (s, e) => swiped = true;
+                File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
+                Assert.True(SaleTests.Pump(() => swiped));
+                Assert.True(listener.LastSwipeValid);
+                Assert.Equal(new[] { "magnesafe_magneprint", "magnesafe_magneprint_status", "magnesafe_ksn", "magnesafe_track_1", "magnesafe_track_2", "magnesafe_track_3" }, listener.LastSwipeData.Keys);
+                Assert.DoesNotContain("4111", listener.LastSwipeData["magnesafe_track_2"]);
+            }
+        }
+
+        [Fact]
         public void SecureMagDataEventGivesEncryptedTracks()
         {
             using (SwipeListener listener = Listening("0ACD:2010"))
