@@ -1,8 +1,16 @@
 // Stand-in for the terminal vendor's RBA_SDK (the .NET API of the Sybeno iPP320 / iSC250 terminal
 // firmware; not served by NuGet). Only the members 005_EVTAVIA calls. Message and parameter names
-// are those 005_EVTAVIA uses.
+// are those 005_EVTAVIA uses. It plays a terminal listed in SWIPE_STANDIN_DEVICES with its serial
+// port (e.g. 0B00:0060=COM5): Connect succeeds on that port; the terminal keeps the parameters and
+// tags it is sent, its configuration table (M60 writes, M61 reads), its profile's custom variables
+// (M29) and its firmware version (M7). Its factory profile is an old gateway profile (version 1); a
+// loaded profile file PGCFGnnn (M111, applied by M97) makes it version nnn.
+// Card presentation (the unsolicited pin-pad messages) is not played yet.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace RBA_SDK
 {
@@ -64,10 +72,22 @@ namespace RBA_SDK
         public static LogHandler logHandler;
         public static PinPadMessageHandler pinpadHandler;
 
+        private const string FirmwareVersion = "1400";
+
         private static bool initialized;
         private static string connectedPort;
+        private static string loadedFile;
         private static readonly Dictionary<PARAMETER_ID, string> parameters = new Dictionary<PARAMETER_ID, string>();
         private static readonly Dictionary<int, byte[]> tags = new Dictionary<int, byte[]>();
+
+        //  Configuration table by "category.subcategory": data encrypted (91.1 = 11), chip reader on (19.1 = 1)
+        private static readonly Dictionary<string, string> configuration = new Dictionary<string, string> { { "91.1", "11" }, { "19.1", "1" } };
+
+        //  The profile's custom variables: config version, minimum SDK, minimum firmware, description
+        private static readonly Dictionary<string, string> profile = new Dictionary<string, string>
+        {
+            { "1", "1" }, { "2", "1.0.0.0" }, { "4", FirmwareVersion }, { "7", "DEFAULT CONFIG" }
+        };
 
         public static ERROR_ID Initialize()
         {
@@ -94,7 +114,15 @@ namespace RBA_SDK
             {
                 return ERROR_ID.ALREADY_CONNECTED;
             }
-            return ERROR_ID.CONNECTION_FAILED;
+            bool listed = (Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") ?? "").Split(',')
+                .Select(d => d.Trim().Split('='))
+                .Any(d => d.Length == 2 && d[0].StartsWith("0B00:", StringComparison.OrdinalIgnoreCase) && d[1] == settings.rs232_config.ComPort);
+            if (!listed)
+            {
+                return ERROR_ID.CONNECTION_FAILED;
+            }
+            connectedPort = settings.rs232_config.ComPort;
+            return ERROR_ID.NONE;
         }
 
         public static ERROR_ID Disconnect()
@@ -116,7 +144,7 @@ namespace RBA_SDK
 
         public static string GetVersion()
         {
-            return "0.0.0";
+            return "1.0.0";
         }
 
         public static ERROR_ID SetParam(PARAMETER_ID id, string value)
@@ -162,7 +190,48 @@ namespace RBA_SDK
 
         public static ERROR_ID ProcessMessage(MESSAGE_ID messageId)
         {
-            return connectedPort == null ? ERROR_ID.NOT_CONNECTED : ERROR_ID.NONE;
+            if (connectedPort == null)
+            {
+                return ERROR_ID.NOT_CONNECTED;
+            }
+
+            switch (messageId)
+            {
+                case MESSAGE_ID.M7:
+                    parameters[PARAMETER_ID.P22_RBA_Version] = FirmwareVersion;
+                    break;
+                case MESSAGE_ID.M29:
+                    string variable = GetParam(PARAMETER_ID.P181_Custom_Session_State);
+                    string value;
+                    bool known = profile.TryGetValue(variable, out value);
+                    parameters[PARAMETER_ID.P183_Custom_Session_State_variable_ID] = variable;
+                    parameters[PARAMETER_ID.P182_Custom_Session_State_variable_access_status] = known ? "2" : "0";
+                    parameters[PARAMETER_ID.P184_Custom_Session_State_variable_data] = known ? value : "";
+                    break;
+                case MESSAGE_ID.M60:
+                    configuration[GetParam(PARAMETER_ID.P256_Data_Category) + "." + GetParam(PARAMETER_ID.P257_Subcategory)] = GetParam(PARAMETER_ID.P258_Data_Config_Param);
+                    break;
+                case MESSAGE_ID.M61:
+                    string setting;
+                    configuration.TryGetValue(GetParam(PARAMETER_ID.P260_Data_Category) + "." + GetParam(PARAMETER_ID.P261_Subcategory), out setting);
+                    parameters[PARAMETER_ID.P265_Data_Configuration_Param] = setting ?? "";
+                    break;
+                case MESSAGE_ID.M111:
+                    string source = GetParam(PARAMETER_ID.P497_File_Name);
+                    bool readable = File.Exists(source);
+                    loadedFile = readable ? GetParam(PARAMETER_ID.P272_Target_File_Name) : null;
+                    parameters[PARAMETER_ID.P274_File_Operation_Status] = readable ? "0" : "9";
+                    parameters[PARAMETER_ID.P275_Targeted_File_Length] = readable ? new FileInfo(source).Length.ToString() : "0";
+                    break;
+                case MESSAGE_ID.M97:
+                    Match profileFile = Regex.Match(loadedFile ?? "", @"^PGCFG(\d+)\.", RegexOptions.IgnoreCase);
+                    if (profileFile.Success)
+                    {
+                        profile["1"] = int.Parse(profileFile.Groups[1].Value).ToString();
+                    }
+                    break;
+            }
+            return ERROR_ID.NONE;
         }
 
         public static ERROR_ID SendCustomMessage(string message, bool waitForResponse)
