@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using PaymentGatewaySwipe;
 using Xunit;
@@ -19,54 +20,42 @@ namespace SwIPe.Tests
         [Fact]
         public void GotSwipeCarriesTheTracksOfThePlainReader()
         {
-            using (SwipeListener listener = Listening("0801:0002"))
-            {
-                bool swiped = false;
-                listener.GotSwipe += (s, e) => swiped = true;
-                File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
-                Assert.True(SaleTests.Pump(() => swiped));
-                Assert.True(listener.LastSwipeValid);
-                Assert.Equal(";4111111111111111=30121010000000000000?", listener.LastSwipeData["track_2"]);
-            }
+            Dictionary<string, string> swipe = Swiped("0801:0002");
+            Assert.Equal(";4111111111111111=30121010000000000000?", swipe["track_2"]);
         }
 
         [Fact]
         public void EncryptingMagtekReaderGivesMagneSafeFields()
         {
-            using (SwipeListener listener = Listening("0801:0011"))
-            {
-                bool swiped = false;
-                listener.GotSwipe += (s, e) => swiped = true;
-                File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
-                Assert.True(SaleTests.Pump(() => swiped));
-                Assert.True(listener.LastSwipeValid);
-                Assert.Equal(new[] { "magnesafe_magneprint", "magnesafe_magneprint_status", "magnesafe_ksn", "magnesafe_track_1", "magnesafe_track_2", "magnesafe_track_3" }, listener.LastSwipeData.Keys);
-                Assert.DoesNotContain("4111", listener.LastSwipeData["magnesafe_track_2"]);
-            }
+            Dictionary<string, string> swipe = Swiped("0801:0011");
+            Assert.Equal(new[] { "magnesafe_magneprint", "magnesafe_magneprint_status", "magnesafe_ksn", "magnesafe_track_1", "magnesafe_track_2", "magnesafe_track_3" }, swipe.Keys);
+            Assert.DoesNotContain("4111", swipe["magnesafe_track_2"]);
         }
 
         [Fact]
         public void SecureMagDataEventGivesEncryptedTracks()
         {
-            using (SwipeListener listener = Listening("0ACD:2010"))
+            Dictionary<string, string> swipe = Swiped("0ACD:2010");
+            Assert.Equal(20, swipe["encrypted_ksn"].Length);
+            Assert.Equal(96, swipe["encrypted_track_2"].Length);
+            Assert.DoesNotContain("4111", swipe["encrypted_track_2"]);
+            Assert.Equal("", swipe["encrypted_track_3"]);
+        }
+
+        //  A card swiped on the listed reader, as a program using SwipeListener gets it
+        private Dictionary<string, string> Swiped(string devices)
+        {
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", devices);
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
+            using (SwipeListener listener = new SwipeListener())
             {
                 bool swiped = false;
                 listener.GotSwipe += (s, e) => swiped = true;
                 File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
                 Assert.True(SaleTests.Pump(() => swiped));
                 Assert.True(listener.LastSwipeValid);
-                Assert.Equal(20, listener.LastSwipeData["encrypted_ksn"].Length);
-                Assert.Equal(96, listener.LastSwipeData["encrypted_track_2"].Length);
-                Assert.DoesNotContain("4111", listener.LastSwipeData["encrypted_track_2"]);
-                Assert.Equal("", listener.LastSwipeData["encrypted_track_3"]);
+                return listener.LastSwipeData;
             }
-        }
-
-        private SwipeListener Listening(string devices)
-        {
-            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", devices);
-            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
-            return new SwipeListener();
         }
     }
 }
