@@ -73,6 +73,7 @@ namespace PaymentGatewaySwipe
 
             try
             {
+                DevicePhysicalConnections.UsbPort.RegisterForDeviceChange(true, this);
                 deviceManager.InitiateDeviceConnections();
             }
             catch (Exception e)
@@ -127,6 +128,14 @@ namespace PaymentGatewaySwipe
 
             KeyPress += Terminal_KeyPress;
             FormClosing += (s, e) => ExitApplication();
+        }
+
+        //  Device arrivals and removals reach DevicePhysicalConnections through the window's messages
+        protected override void WndProc(ref Message message)
+        {
+            bool handled = false;
+            DevicePhysicalConnections.UsbPort.ProcessWindowsMessage(message.Msg, message.WParam, message.LParam, ref handled);
+            base.WndProc(ref message);
         }
 
         private Button AddKeypadButton(string text, Image image, int x, int y, EventHandler click)

@@ -25,6 +25,9 @@ const int MaxFailures = 5, CodeAttempts = 3;
 var lockOut = TimeSpan.FromMinutes(5);
 var received = Path.Combine(home, "received.log");
 
+var transactions = new ConcurrentDictionary<string, Dictionary<string, string>>();
+var customers = new ConcurrentDictionary<string, Dictionary<string, string>>();
+
 var builder = WebApplication.CreateBuilder(args);
 var certificate = LoadOrMakeCertificate(home);
 builder.WebHost.ConfigureKestrel(o => o.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
@@ -98,13 +101,20 @@ app.MapPost("/api/query.php", async (HttpRequest request) =>
                 new XElement("emv_support", Flag(account, "emv_support") ? "true" : "false"))));
         case "session_api_key":
             return Xml(new XElement("root", new XElement("session_api_key", (string)account["security_key"])));
+        case "transaction":
+            return Xml(new XElement("nm_response", transactions
+                .Where(t => t.Value["account"] == (string)account["username"]
+                    && (form["transaction_id"] == null || t.Key == form["transaction_id"])
+                    && string.CompareOrdinal(t.Value["time"], form["start_date"] ?? "") >= 0
+                    && (form["end_date"] == null || string.CompareOrdinal(t.Value["time"], form["end_date"]) <= 0))
+                .Select(t => new XElement("transaction",
+                    new XElement("transaction_id", t.Key),
+                    new XElement("platform_id", t.Value.GetValueOrDefault("reference")),
+                    new XElement("condition", t.Value.ContainsKey("void") ? "canceled" : t.Value["type"] == "auth" && !t.Value.ContainsKey("capture") ? "pending" : "complete")))));
         default:
             return Xml(new XElement("error_response", "Invalid report_type"));
     }
 });
-
-var transactions = new ConcurrentDictionary<string, Dictionary<string, string>>();
-var customers = new ConcurrentDictionary<string, Dictionary<string, string>>();
 
 app.MapPost("/api/transact.php", async (HttpRequest request) =>
 {
@@ -142,7 +152,7 @@ app.MapPost("/api/transact.php", async (HttpRequest request) =>
         return Answer(3, "Invalid amount REFID:" + form["amount"], "300");
 
     string id = (10000000 + transactions.Count + 1).ToString();
-    var transaction = new Dictionary<string, string>(form) { ["account"] = (string)account["username"], ["type"] = type };
+    var transaction = new Dictionary<string, string>(form) { ["account"] = (string)account["username"], ["type"] = type, ["time"] = DateTime.UtcNow.ToString("yyyyMMddHHmmss") };
     transactions[id] = transaction;
     if (card != null && (!Luhn(card) || Expired(expiry)))
         return Answer(2, Expired(expiry) ? "Expired card" : "Invalid card number", "200", id);

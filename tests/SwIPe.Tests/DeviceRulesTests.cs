@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Web;
 using PaymentGatewaySwipe;
 using Xunit;
 
@@ -29,6 +30,23 @@ namespace SwIPe.Tests
             Assert.True(DeviceManager.validateTrackData(new Dictionary<string, string> { { "encrypted_data", "E" } }));
             Assert.True(DeviceManager.validateTrackData(new Dictionary<string, string> { { "encrypted_ksn", "K" }, { "encrypted_track_1", "1" }, { "encrypted_track_2", "2" } }));
             Assert.False(DeviceManager.validateTrackData(new Dictionary<string, string> { { "track_1", "%B4" }, { "track_2", "" } }));
+        }
+
+        [Fact]
+        public void ReceiptHoldsWhatTheTransactionGave()
+        {
+            using (new TestRegistry())
+            {
+                Options.WriteKey("nickname", "Front desk");
+                Options.WriteKey("type_of_trans", "Sale");
+                TransactionInfo.transAmount = "9.99";
+                TransactionInfo.responseTokens = HttpUtility.ParseQueryString("response=1&responsetext=SUCCESS&authcode=A1B2C3&transactionid=10000007");
+                string receipt = Terminal.ReceiptText("10000007");
+                foreach (string line in new[] { GatewayInfo.gatewayTitle, "Front desk", "Sale", "Amount: 9.99", "Transaction ID: 10000007", "Auth code: A1B2C3", "SUCCESS" })
+                {
+                    Assert.Contains(line, receipt);
+                }
+            }
         }
 
         [Fact]

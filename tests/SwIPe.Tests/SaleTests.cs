@@ -84,6 +84,22 @@ namespace SwIPe.Tests
         }
 
         [Fact]
+        public void PluggingTheReaderInAndOutChangesTheStatusShown()
+        {
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Terminal terminal = authenticate.FormSwipe;
+                Assert.Equal("Reader Not Found", Lcd(terminal));
+                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0801:0002");
+                Assert.True(Pump(() => Lcd(terminal) == "Swipe Card"));
+                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
+                Assert.True(Pump(() => Lcd(terminal) == "Reader Not Found"));
+                terminal.Dispose();
+            }
+        }
+
+        [Fact]
         public void OrderInfoAndMerchantDefinedFieldsGoWithTheSale()
         {
             using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
