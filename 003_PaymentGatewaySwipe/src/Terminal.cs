@@ -130,6 +130,15 @@ namespace PaymentGatewaySwipe
             FormClosing += (s, e) => ExitApplication();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                DevicePhysicalConnections.UsbPort.RegisterForDeviceChange(false, this);
+            }
+            base.Dispose(disposing);
+        }
+
         //  Device arrivals and removals reach DevicePhysicalConnections through the window's messages
         protected override void WndProc(ref Message message)
         {

@@ -4,13 +4,16 @@
 // port (e.g. 0B00:0060=COM5): Connect succeeds on that port; the terminal keeps the parameters and
 // tags it is sent, its configuration table (M60 writes, M61 reads), its profile's custom variables
 // (M29) and its firmware version (M7). Its factory profile is an old gateway profile (version 1); a
-// loaded profile file PGCFGnnn (M111, applied by M97) makes it version nnn.
-// Card presentation (the unsolicited pin-pad messages) is not played yet.
+// loaded profile file PGCFGnnn (M111, applied by M97) makes it version nnn. When the amount is set
+// (M13) and the file named by SWIPE_STANDIN_CARD holds a card (tracks one a line), the card is
+// swiped: the terminal sends its authorisation request (M50) with the tracks to pinpadHandler.
+// Chip cards (the M33 exchange) are not played yet.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace RBA_SDK
 {
@@ -223,6 +226,9 @@ namespace RBA_SDK
                     parameters[PARAMETER_ID.P274_File_Operation_Status] = readable ? "0" : "9";
                     parameters[PARAMETER_ID.P275_Targeted_File_Length] = readable ? new FileInfo(source).Length.ToString() : "0";
                     break;
+                case MESSAGE_ID.M13:
+                    SwipeCardFromFile(GetParam(PARAMETER_ID.P86_Amount));
+                    break;
                 case MESSAGE_ID.M97:
                     Match profileFile = Regex.Match(loadedFile ?? "", @"^PGCFG(\d+)\.", RegexOptions.IgnoreCase);
                     if (profileFile.Success)
@@ -232,6 +238,28 @@ namespace RBA_SDK
                     break;
             }
             return ERROR_ID.NONE;
+        }
+
+        //  A swiped card, reported as the terminal reports it: source B, tracks without sentinels joined by FS (0x1C)
+        private static void SwipeCardFromFile(string amount)
+        {
+            string cardFile = Environment.GetEnvironmentVariable("SWIPE_STANDIN_CARD");
+            string[] tracks = !string.IsNullOrEmpty(cardFile) && File.Exists(cardFile)
+                ? File.ReadAllLines(cardFile).Select(t => t.Trim('%', ';', '?')).ToArray()
+                : new string[0];
+            if (tracks.Length < 2 || pinpadHandler == null)
+            {
+                return;
+            }
+            string track1 = tracks[0].StartsWith("B") ? tracks[0].Substring(1) : tracks[0];
+            string pan = tracks[1].Split('=')[0];
+            profile["000406"] = "B" + new string('*', pan.Length - 4) + pan.Substring(pan.Length - 4) + track1.Substring(track1.IndexOf('^'));
+            profile["000407"] = new string('*', pan.Length - 4) + pan.Substring(pan.Length - 4);
+            parameters[PARAMETER_ID.P237_Account_data_Source] = "B";
+            parameters[PARAMETER_ID.P238_Magnetic_Swipe_Information] = track1 + (char)0x1C + tracks[1];
+            parameters[PARAMETER_ID.P244_Amount] = amount;
+            PinPadMessageHandler handler = pinpadHandler;
+            ThreadPool.QueueUserWorkItem(state => handler(MESSAGE_ID.M50));
         }
 
         public static ERROR_ID SendCustomMessage(string message, bool waitForResponse)
