@@ -152,6 +152,10 @@ namespace SwIPe.Tests
                 Options.WriteKey(key, key == "check_accept_emv" || key == "require_level_2_fields" ? "False" : key.StartsWith("check_") ? "Unchecked" : "1");
             }
             Options.WriteKey("type_of_trans", typeOfTransaction);
+            foreach (string printer in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+            {
+                Options.WriteKey("default_printer", printer);
+            }
             Authenticate authenticate = new Authenticate();
             authenticate.Show();
             StartTests.Field<TextBox>(authenticate, "textUsername").Text = username;
