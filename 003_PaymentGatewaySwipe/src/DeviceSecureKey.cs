@@ -9,6 +9,11 @@ namespace PaymentGatewaySwipe
     {
         OPOSMSRClass USBHID = new OPOSMSRClass();
 
+        public DeviceSecureKey()
+        {
+            USBHID.DataEvent += USBHID_DataEvent;
+        }
+
         public override bool isSignatureCaptureSupported()
         {
             return false;
@@ -50,6 +55,24 @@ namespace PaymentGatewaySwipe
             {
                 USBHID.ClearInput();
             }
+        }
+
+        //  The encrypted tracks and KSN of a swipe, as DeviceSecureMag takes them
+        void USBHID_DataEvent(int Status)
+        {
+            if (!isPresent)
+            {
+                return;
+            }
+
+            USBHID.DataEventEnabled = true;
+            deviceManager.clearDeviceBuffer();
+            deviceManager.deviceBuffer.Add("encrypted_ksn", USBHID.AdditionalSecurityInformation);
+            deviceManager.deviceBuffer.Add("encrypted_track_1", USBHID.Track1EncryptedData);
+            deviceManager.deviceBuffer.Add("encrypted_track_2", USBHID.Track2EncryptedData);
+            deviceManager.deviceBuffer.Add("encrypted_track_3", USBHID.Track3EncryptedData);
+            USBHID.ClearInput();
+            deviceManager.OnCardDataReceived(this);
         }
     }
 }

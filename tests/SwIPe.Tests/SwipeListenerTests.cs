@@ -42,6 +42,12 @@ namespace SwIPe.Tests
             Assert.Equal("", swipe["encrypted_track_3"]);
         }
 
+        [Fact]
+        public void SecureKeyGivesEncryptedTracksToo()
+        {
+            Assert.Equal(96, Swiped("0ACD:2020")["encrypted_track_2"].Length);
+        }
+
         //  A card swiped on the listed reader, as a program using SwipeListener gets it
         private Dictionary<string, string> Swiped(string devices)
         {
