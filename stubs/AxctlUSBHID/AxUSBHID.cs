@@ -3,7 +3,9 @@
 // each time the file named by SWIPE_STANDIN_CARD is written, its lines are read as tracks 1 to 3 of
 // a swiped card and CardDataChanged is raised on the control's thread. With the encrypting reader
 // (0801:0011) listed in SWIPE_STANDIN_DEVICES it gives MagneSafe data instead: the tracks
-// AES-encrypted under a key derived from a fresh KSN, and a MagnePrint made from the card.
+// AES-encrypted under a key derived from a fresh KSN, and a MagnePrint made from the card. The
+// control's events arrive through the reader's event interface of 001_ctlUSBHID (__USBHID), as the
+// wrapper of the real control receives them.
 using System;
 using System.IO;
 using System.Linq;
@@ -22,6 +24,40 @@ namespace AxctlUSBHID
 
         public event EventHandler CardDataChanged;
         public event EventHandler CardDataError;
+
+        private readonly ctlUSBHID.__USBHID reader;
+
+        public AxUSBHID()
+        {
+            reader = new EventSink(this);
+        }
+
+        //  Receives the reader's events and raises them as the control's
+        private class EventSink : ctlUSBHID.__USBHID
+        {
+            private readonly AxUSBHID control;
+
+            public EventSink(AxUSBHID control)
+            {
+                this.control = control;
+            }
+
+            public void CardDataChanged()
+            {
+                if (control.CardDataChanged != null)
+                {
+                    control.CardDataChanged(control, EventArgs.Empty);
+                }
+            }
+
+            public void CardDataError()
+            {
+                if (control.CardDataError != null)
+                {
+                    control.CardDataError(control, EventArgs.Empty);
+                }
+            }
+        }
 
         public int MPrintStatus { get; private set; }
 
@@ -83,10 +119,7 @@ namespace AxctlUSBHID
                     }
                     tracks = tracks.Select(track => Encrypt(ksn, track)).ToArray();
                 }
-                if (CardDataChanged != null)
-                {
-                    CardDataChanged(this, EventArgs.Empty);
-                }
+                reader.CardDataChanged();
             }));
         }
 
