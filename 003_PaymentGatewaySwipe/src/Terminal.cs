@@ -127,7 +127,14 @@ namespace PaymentGatewaySwipe
             sessionCheckTimer.Tick += (s, e) => CheckSession();
 
             KeyPress += Terminal_KeyPress;
-            FormClosing += (s, e) => ExitApplication();
+            //  ExitApplication closes this window again through Application.Exit; only the merchant's close starts it
+            FormClosing += (s, e) =>
+            {
+                if (e.CloseReason == CloseReason.UserClosing)
+                {
+                    ExitApplication();
+                }
+            };
         }
 
         protected override void Dispose(bool disposing)

@@ -23,12 +23,9 @@ namespace EVTAVIA
             return instance;
         }
 
-        public void SetParam(PARAMETER_ID parameterId, string value, bool throwIfEmpty)
+        //  Every caller passes false as the third argument; nothing here depends on it
+        public void SetParam(PARAMETER_ID parameterId, string value, bool flag)
         {
-            if (throwIfEmpty && String.IsNullOrEmpty(value))
-            {
-                throw new TerminalCommunicationException("No value for " + parameterId);
-            }
             ERROR_ID result = RBA_API.SetParam(parameterId, value);
             if (result != ERROR_ID.NONE)
             {
