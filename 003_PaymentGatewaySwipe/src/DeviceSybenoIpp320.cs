@@ -92,6 +92,7 @@ namespace PaymentGatewaySwipe
             cylelorComLibrary.emvUnencryptedAuthRequested += unencryptedEMVAuth;
             cylelorComLibrary.unencryptedSwipedAuthRequested += unencryptedSwipedAuth;
             cylelorComLibrary.unencryptedKeyedAuthRequested += unencryptedKeyedAuth;
+            cylelorComLibrary.showReceipt += launchReceiptForm;
         }
 
         public DeviceSybenoIpp320()
@@ -320,11 +321,9 @@ namespace PaymentGatewaySwipe
         {
             try
             {
-                // CodeBase is a file URI; Uri.LocalPath turns the combined path back into a
-                // filesystem path for PutFile.
-                string currentExecutableDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                // CodeBase is a file URI; Uri.LocalPath turns it into a filesystem path for PutFile.
+                string currentExecutableDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string terminalConfigFilePath = Path.Combine(currentExecutableDirectory, terminalConfigfFileName);
-                terminalConfigFilePath = new Uri(terminalConfigFilePath).LocalPath;
                 cylelorComLibrary.putFile(terminalConfigFilePath);
                 // by doing this we forces a full deviceInitialize routine
                 protectDeviceBootCallFromMultipleThreads = false;

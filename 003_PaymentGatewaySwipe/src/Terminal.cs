@@ -354,6 +354,7 @@ namespace PaymentGatewaySwipe
             activity = SessionActivity.None;
             clearCardDataTimer.Stop();
             SetAmountText("");
+            deviceManager.resetDeviceStatus();
             deviceManager.clearDeviceBuffer();
             TransactionInfo.transAmount = null;
             TransactionInfo.signatureBuffer = null;

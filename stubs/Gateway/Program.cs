@@ -1,7 +1,10 @@
 // Stand-in for the payment gateway: a small HTTPS server on localhost that signs merchants in,
 // answers the query API from the accounts in accounts.json and takes transactions: a sale or
 // authorisation is approved for a known key, a positive amount and a card whose number passes the
-// Luhn check and has not expired; a bad card is declined and anything else is an error. Everything it receives is appended to
+// Luhn check and has not expired; a bad card is declined and anything else is an error. Tracks
+// encrypted by the stand-in readers (key derived from the KSN) are read the same way; a chip sale is
+// answered with the response code (8A) and issuer authentication data (91) computed from its
+// cryptogram (9F26) in emv_auth_response_data. Everything it receives is appended to
 // received.log beside it. Its certificate (cert.pem, for localhost, with a subject of its own so that
 // Mono's store keeps it beside those of other copies) is made on the first start; the start script and
 // the tests make Mono trust it with cert-sync.
@@ -135,6 +138,8 @@ app.MapPost("/api/transact.php", async (HttpRequest request) =>
         return Answer(1, type == "update" ? "Transaction updated" : type == "void" ? "Transaction Void Successful" : "SUCCESS", "100", form["transaction_id"]);
     }
 
+    if (!string.IsNullOrEmpty(form["encrypted_ksn"]) && !string.IsNullOrEmpty(form["encrypted_track_2"]))
+        ((Dictionary<string, string>)form)["track_2"] = Decrypt(form["encrypted_ksn"], form["encrypted_track_2"]);
     string card = CardNumber(form, out string expiry);
     bool hasEncryptedCard = new[] { "encrypted_track_2", "magnesafe_track_2", "encrypted_data", "emv_tags" }.Any(k => !string.IsNullOrEmpty(form[k]));
     if (card == null && !hasEncryptedCard)
@@ -154,8 +159,18 @@ app.MapPost("/api/transact.php", async (HttpRequest request) =>
     string id = (10000000 + transactions.Count + 1).ToString();
     var transaction = new Dictionary<string, string>(form) { ["account"] = (string)account["username"], ["type"] = type, ["time"] = DateTime.UtcNow.ToString("yyyyMMddHHmmss") };
     transactions[id] = transaction;
-    if (card != null && (!Luhn(card) || Expired(expiry)))
-        return Answer(2, Expired(expiry) ? "Expired card" : "Invalid card number", "200", id);
+    bool declined = card != null && (!Luhn(card) || Expired(expiry));
+    string emvResponse = "";
+    if (!string.IsNullOrEmpty(form["emv_tags"]))
+    {
+        var emv = form["emv_tags"].Split(';', StringSplitOptions.RemoveEmptyEntries).Select(t => t.Split(':'))
+            .ToDictionary(t => t[0].ToUpperInvariant(), t => Convert.FromHexString(t[1]));
+        byte[] responseCode = Encoding.ASCII.GetBytes(declined ? "05" : "00");
+        byte[] issuerData = SHA256.HashData(emv.GetValueOrDefault("9F26", []).Concat(responseCode).ToArray())[..8].Concat(responseCode).ToArray();
+        emvResponse = "&emv_auth_response_data=" + WebUtility.UrlEncode("91:" + Convert.ToHexString(issuerData) + ";8A:" + Convert.ToHexString(responseCode) + ";");
+    }
+    if (declined)
+        return Answer(2, Expired(expiry) ? "Expired card" : "Invalid card number", "200", id, extra: emvResponse);
 
     string authCode = Convert.ToHexString(RandomNumberGenerator.GetBytes(3));
     string customerAdded = "";
@@ -165,7 +180,7 @@ app.MapPost("/api/transact.php", async (HttpRequest request) =>
         customers[vaultId] = transaction;
         customerAdded = "&customer_vault_id=" + WebUtility.UrlEncode(vaultId);
     }
-    return Answer(1, "SUCCESS", "100", id, authCode, customerAdded);
+    return Answer(1, "SUCCESS", "100", id, authCode, customerAdded + emvResponse);
 });
 
 app.Run();
@@ -251,6 +266,21 @@ static string CardNumber(Dictionary<string, string> form, out string expiry)
         return keyed;
     }
     return null;
+}
+
+// The stand-in readers' encryption: AES-CBC, zero IV, key from SHA-256 of the KSN; null when it does not read
+static string Decrypt(string ksn, string track)
+{
+    try
+    {
+        using var aes = Aes.Create();
+        aes.Key = SHA256.HashData(Convert.FromHexString(ksn))[..16];
+        return Encoding.ASCII.GetString(aes.DecryptCbc(Convert.FromHexString(track), new byte[16]));
+    }
+    catch (Exception e) when (e is FormatException || e is CryptographicException)
+    {
+        return null;
+    }
 }
 
 static bool Luhn(string number)

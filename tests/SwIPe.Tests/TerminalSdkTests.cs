@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using EVTAVIA;
@@ -14,7 +15,9 @@ namespace SwIPe.Tests
     /// </summary>
     public class TerminalSdkTests : IDisposable
     {
+        private const string Card = "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n";
         private readonly RegistryKey serialPorts;
+        private readonly string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
 
         public TerminalSdkTests()
         {
@@ -28,6 +31,8 @@ namespace SwIPe.Tests
         public void Dispose()
         {
             RBA_API.Disconnect();
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", null);
+            File.Delete(card);
             Registry.CurrentUser.DeleteSubKeyTree(Options.PathToComPorts, false);
             Options.LocalRegistryKey = Registry.LocalMachine;
             Options.PathToComPorts = @"HARDWARE\DEVICEMAP\SERIALCOMM";
@@ -41,28 +46,64 @@ namespace SwIPe.Tests
         }
 
         [Fact]
-        public void SwipedCardReachesTheTransactionAsTracks()
+        public void SwipedCardReachesTheTransactionEncryptedOnceTheAmountIsSet()
         {
-            string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
-            File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n");
-            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
-            try
+            bool waitingOnAmount = false;
+            string[] swiped = null;
+            CylelorSybenoDeviceCom terminal = OnlineWithCard(Card, sdk =>
             {
-                CylelorSybenoDeviceCom terminal = Connected();
-                Assert.True(terminal.setTerminalOnline());
-                string[] swiped = null;
-                terminal.unencryptedSwipedAuthRequested += (track1, track2, entryMode) => swiped = new[] { track1, track2, entryMode };
-                terminal.startNewTrans();
-                terminal.setAmount("1250");
+                sdk.cardWaitingOnAmount += () => waitingOnAmount = true;
+                sdk.swipedAuthRequested += (track1, track2, ksn, masked1, masked2, entryMode) => swiped = new[] { track2, ksn, masked2, entryMode };
+            });
 
-                Assert.True(SpinWait.SpinUntil(() => swiped != null, TimeSpan.FromSeconds(20)));
-                Assert.Equal(new[] { "%B4111111111111111^DOE/JOHN^3012101000000000000000000?", ";4111111111111111=30121010000000000000?", "swiped" }, swiped);
-            }
-            finally
+            Assert.True(SpinWait.SpinUntil(() => waitingOnAmount, TimeSpan.FromSeconds(20)));
+            terminal.setAmount("1250");
+            Assert.True(SpinWait.SpinUntil(() => swiped != null, TimeSpan.FromSeconds(20)));
+            Assert.Matches("^[0-9A-F]{32,}$", swiped[0]);
+            Assert.Equal(20, swiped[1].Length);
+            Assert.Equal(new[] { "************1111", "swiped" }, new[] { swiped[2], swiped[3] });
+        }
+
+        [Fact]
+        public void ChipConfirmsAnAnsweredCryptogramAndAsksForAVoidWhenTheIssuerDataDoesNotAnswerIt()
+        {
+            string read = null, requestTags = null, confirmTags = null, voidReason = null;
+            bool approvedByChip = false, removed = false;
+            CylelorSybenoDeviceCom terminal = OnlineWithCard(Card + "entry=chip\n", sdk =>
             {
-                Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", null);
-                File.Delete(card);
-            }
+                sdk.emvCardInserted += () => { };
+                sdk.emvCardRemoved += () => removed = true;
+                sdk.showReceipt += () => { };
+                sdk.emvCardRead += (pan, expiry, first, last) => read = pan + " " + expiry + " " + first + " " + last;
+                sdk.emvAuthRequested += (track2, ksn, cvm, entryMode, tags, pinBlock) => requestTags = tags;
+                sdk.updateTransactionRequested += (tags, signature) => confirmTags = tags;
+                sdk.transactionApprovedByChipPostAuthRequest += () => approvedByChip = true;
+                sdk.voidTransactionRequested += reason => voidReason = reason;
+            });
+            Assert.True(SpinWait.SpinUntil(() => read != null, TimeSpan.FromSeconds(20)));
+            Assert.Equal("4111111111111111 301231 JOHN DOE", read);
+            terminal.setAmount("1250");
+            Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
+            Assert.Contains("9F02:000000001250;", requestTags);
+            terminal.sendEMVAuthResponse(new Dictionary<string, string> { { "8A", "3030" } }, CylelorSybenoDeviceCom.Approved, "10000001");
+            Assert.True(SpinWait.SpinUntil(() => confirmTags != null, TimeSpan.FromSeconds(20)));
+            Assert.Contains("9F27:40;", confirmTags);
+            Assert.True(approvedByChip);
+            Assert.Null(voidReason);
+
+            File.Delete(card);
+            Assert.True(SpinWait.SpinUntil(() => removed, TimeSpan.FromSeconds(20)));
+            read = requestTags = confirmTags = null;
+            approvedByChip = false;
+            File.WriteAllText(card, Card + "entry=chip\n");
+            Assert.True(SpinWait.SpinUntil(() => read != null, TimeSpan.FromSeconds(20)));
+            terminal.setAmount("1250");
+            Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
+            terminal.sendEMVAuthResponse(new Dictionary<string, string> { { "91", "00000000000000003030" } }, CylelorSybenoDeviceCom.Approved, "10000002");
+            Assert.True(SpinWait.SpinUntil(() => voidReason != null, TimeSpan.FromSeconds(20)));
+            Assert.Equal("icc_rejected", voidReason);
+            Assert.Contains("9F27:00;", confirmTags);
+            Assert.False(approvedByChip);
         }
 
         [Fact]
@@ -75,6 +116,17 @@ namespace SwIPe.Tests
 
             terminal.putFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PGCFG003.TGZ"));
             Assert.True(terminal.isDeviceCompatible());
+        }
+
+        private CylelorSybenoDeviceCom OnlineWithCard(string presented, Action<CylelorSybenoDeviceCom> subscribe)
+        {
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
+            CylelorSybenoDeviceCom terminal = Connected();
+            subscribe(terminal);
+            terminal.startNewTrans();
+            File.WriteAllText(card, presented);
+            Assert.True(terminal.setTerminalOnline());
+            return terminal;
         }
 
         private static CylelorSybenoDeviceCom Connected()

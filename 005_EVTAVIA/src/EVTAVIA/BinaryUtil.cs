@@ -10,7 +10,7 @@ namespace EVTAVIA
             StringBuilder hex = new StringBuilder(bytes.Length * 2);
             foreach (byte b in bytes)
             {
-                hex.Append(b.ToString("X2"));
+                hex.Append(b.ToString("x2"));
             }
             return hex.ToString();
         }

@@ -1247,6 +1247,12 @@ namespace EVTAVIA
         }
 
 
+        private string captureSignature()
+        {
+            this.mySybenoRBAWrapper.ProcessMessage(MESSAGE_ID.M20, SybenoRBASDKWrapper.DefaultTimeout);
+            return this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P20_Signature_Data);
+        }
+
         string[] getNameFromMaskedTrack1(string maskedTrack1)
         {
             char[] delimiterChars = { '^' };
@@ -1259,6 +1265,13 @@ namespace EVTAVIA
 
         public void sendAuthApproved(string transactionId, string authCode)
         {
+            // A terminal with a signature pad takes the customer's signature before showing the
+            // approval; one without answers with no signature.
+            string signature = this.captureSignature();
+            if (signature != "")
+            {
+                updateTransactionRequested("", signature);
+            }
             this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P222_Auth_Mesg_Code, "AA", false);
             this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P225_Auth_Response_Txt, "Approved", false);
             this.processAuthResponse(transactionId, authCode);
@@ -1886,7 +1899,7 @@ namespace EVTAVIA
                         // final tag list and a receipt.
                         if (currentTransactionId != "")
                         {
-                            updateTransactionRequested(emvListStringCommit, "");
+                            updateTransactionRequested(emvListStringCommit, (!emvFault && currentTransSuccessful && this.CVM.Contains("signature")) ? this.captureSignature() : "");
                             this.getReciept();
 
                         }
