@@ -374,7 +374,11 @@ namespace RBA_SDK
             string[] lines;
             try
             {
-                lines = File.ReadAllLines(cardFile);
+                //  Read without keeping the writer out; a half-written file is read again when the write ends
+                using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    lines = reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                }
             }
             catch (IOException)
             {
