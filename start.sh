@@ -19,7 +19,7 @@ if [ -n "$sybeno_port" ]; then
 else
     csharp -e "$serial_ports.DeleteValue(@\"\\Device\\Sybeno_cdc_acm_AcmSerial0\", false);"
 fi
-export MONO_IOMAP=all
+export MONO_IOMAP=all SWIPE_STANDIN_GATEWAY="localhost:$port"
 cd 003_PaymentGatewaySwipe/bin/Debug/net48
 if [ -n "${DISPLAY:-}" ]; then
     mono PaymentGatewaySwipe.exe

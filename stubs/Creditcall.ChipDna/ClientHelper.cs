@@ -1,8 +1,14 @@
 // Stand-in for the ChipDNA client library (Creditcall.ChipDna, not served by NuGet) that talks to
-// the local ChipDNA server process. Only the members ChipDnaOmniDevice and DeviceManager call.
+// the local ChipDNA server process (stubs/SwIPeDeviceServer) over its socket, a command or response
+// or event a line. Only the members ChipDnaOmniDevice and DeviceManager call.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 
 namespace Creditcall.ChipDna
 {
@@ -106,6 +112,10 @@ namespace Creditcall.ChipDna
         private readonly string serverAddress;
         private readonly int port;
         private readonly string securityKey;
+        private TcpClient connection;
+        private StreamWriter writer;
+        private readonly BlockingCollection<Response> responses = new BlockingCollection<Response>();
+        private readonly BlockingCollection<Action> events = new BlockingCollection<Action>();
 
         public ClientHelper(string posId, string serverAddress, int port, string certificate, string securityKey)
         {
@@ -135,41 +145,129 @@ namespace Creditcall.ChipDna
 
         public Response ConnectAndConfigure(ParameterSet parameters)
         {
-            throw NoServer();
+            if (connection == null)
+            {
+                try
+                {
+                    connection = new TcpClient(serverAddress, port);
+                }
+                catch (SocketException e)
+                {
+                    throw new InvalidOperationException("No ChipDNA server at " + serverAddress + ":" + port, e);
+                }
+                writer = new StreamWriter(connection.GetStream()) { AutoFlush = true };
+                new Thread(Listen) { IsBackground = true }.Start();
+                new Thread(() =>
+                {
+                    foreach (Action raise in events.GetConsumingEnumerable())
+                    {
+                        raise();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+            ParameterSet connect = new ParameterSet();
+            connect.Add("POS_ID", posId);
+            connect.Add("SECURITY_KEY", securityKey);
+            return Send("ConnectAndConfigure", connect);
         }
 
         public Response StartTransaction(ParameterSet parameters)
         {
-            throw NoServer();
+            return Send("StartTransaction", parameters);
         }
 
         public Response ConfirmTransaction(ParameterSet parameters)
         {
-            throw NoServer();
+            return Send("ConfirmTransaction", parameters);
         }
 
         public Response TerminateTransaction(ParameterSet parameters)
         {
-            throw NoServer();
+            return Send("TerminateTransaction", parameters);
         }
 
         public Response RequestTmsUpdate(ParameterSet parameters)
         {
-            throw NoServer();
+            return Send("RequestTmsUpdate", parameters);
         }
 
         public Response ContinueSignatureVerification(ParameterSet parameters)
         {
-            throw NoServer();
+            return Send("ContinueSignatureVerification", parameters);
         }
 
         public void Dispose()
         {
+            if (connection != null)
+            {
+                connection.Close();
+            }
         }
 
-        private Exception NoServer()
+        //  One command a line, its parameters as KEY=value fields; the server answers with a Response line
+        private Response Send(string command, ParameterSet parameters)
         {
-            return new InvalidOperationException("No ChipDNA server at " + serverAddress + ":" + port);
+            if (writer == null)
+            {
+                throw new InvalidOperationException("Not connected to the ChipDNA server at " + serverAddress + ":" + port);
+            }
+            lock (writer)
+            {
+                writer.WriteLine(command + Fields(parameters));
+                Response response;
+                if (!responses.TryTake(out response, TimeSpan.FromSeconds(60)))
+                {
+                    throw new TimeoutException("The ChipDNA server did not answer " + command);
+                }
+                return response;
+            }
+        }
+
+        //  Responses go to the waiting command; events are raised by their name, in order, on a thread of
+        //  their own so that a handler may send a command
+        private void Listen()
+        {
+            try
+            {
+                StreamReader reader = new StreamReader(connection.GetStream());
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string[] fields = line.Split('\t');
+                    bool isEvent = fields[0] == "Event";
+                    EventParameters received = new EventParameters();
+                    Response response = new Response();
+                    foreach (string[] field in fields.Skip(isEvent ? 2 : 1).Select(f => f.Split(new[] { '=' }, 2)))
+                    {
+                        received.Add(field[0], Uri.UnescapeDataString(field[1]));
+                        response.Add(field[0], Uri.UnescapeDataString(field[1]));
+                    }
+                    if (!isEvent)
+                    {
+                        responses.Add(response);
+                        continue;
+                    }
+                    FieldInfo handlers = GetType().GetField(fields[1], BindingFlags.NonPublic | BindingFlags.Instance);
+                    EventHandler<EventParameters> handler = handlers == null ? null : (EventHandler<EventParameters>)handlers.GetValue(this);
+                    if (handler != null)
+                    {
+                        events.Add(() => handler(this, received));
+                    }
+                }
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                EventHandler<ClientHelperErrorEventArgs> error = ErrorEvent;
+                if (error != null)
+                {
+                    error(this, new ClientHelperErrorEventArgs(e));
+                }
+            }
+        }
+
+        private static string Fields(ParameterSet parameters)
+        {
+            return parameters == null ? "" : string.Concat(parameters.ToList().Select(p => "\t" + p.Key + "=" + Uri.EscapeDataString(p.Value ?? "")));
         }
     }
 }

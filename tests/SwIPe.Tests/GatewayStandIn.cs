@@ -36,6 +36,7 @@ namespace SwIPe.Tests
             Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(Folder, "cert.pem") + "\"") { UseShellExecute = false }).WaitForExit();
 
             GatewayInfo.gatewayUrl = Host;
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_GATEWAY", Host);
             Authenticate.queryUri = "https://" + Host + "/api/query.php";
         }
 
