@@ -5,7 +5,8 @@
 // 3000 is 0B00:0084) for the Creditcall.ChipDna client stand-in. Its line protocol: a command or
 // "Response" or "Event<TAB>name", then KEY=value fields (values URL-escaped), tab-separated.
 // - ConnectAndConfigure checks the security key against the gateway (SWIPE_STANDIN_GATEWAY, the
-//   gateway stand-in's host): an unknown key is MerchantVerificationFailed. The terminal is available
+//   gateway stand-in's host): an unknown key is MerchantVerificationFailed. The terminal (answering a
+//   second later) is available
 //   when its id (its USB id read as a number) is the configured one; otherwise DeviceIdMismatch with
 //   the right id.
 // - StartTransaction takes the card in SWIPE_STANDIN_CARD (waiting for the file) and sends a sale,
@@ -131,6 +132,7 @@ namespace SwIPeDeviceServer
                     ThreadPool.QueueUserWorkItem(state =>
                     {
                         Send("Event\tConnectAndConfigureEvent", new Dictionary<string, string>());
+                        Thread.Sleep(1000);
                         SendAvailability();
                     });
                     break;

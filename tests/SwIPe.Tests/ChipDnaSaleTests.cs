@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Creditcall.ChipDna;
+using PaymentGatewaySwipe;
+using Xunit;
+
+namespace SwIPe.Tests
+{
+    /// <summary>
+    /// Sales on a ChipDNA terminal (a Lane 3000) through ChipDnaOmniDevice and ChipDnaTransactionFlow,
+    /// the server and its terminal played by the SwIPeDeviceServer stand-in.
+    /// </summary>
+    [Collection("gateway")]
+    public class ChipDnaSaleTests : IDisposable
+    {
+        private readonly GatewayStandIn gateway;
+        private readonly string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
+        private readonly TestRegistry settings = new TestRegistry();
+
+        public ChipDnaSaleTests(GatewayStandIn gateway)
+        {
+            this.gateway = gateway;
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0B00:0084");
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", card);
+            //  The terminal set up from the template (id 999999999) until the server corrects its id
+            File.Delete(ChipDnaDirectory.GetPathToChipDnaFile("SwIPeDevice.config.xml"));
+            foreach (string change in new[] { "DevicePhysicallyConnected", "DevicePhysicallyDisconnected" })
+            {
+                typeof(DevicePhysicalConnections).GetField(change, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(DevicePhysicalConnections.Instance, null);
+            }
+        }
+
+        public void Dispose()
+        {
+            ChipDnaServerProcess.TerminateChipDnaServer();
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", null);
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_CARD", null);
+            File.Delete(card);
+            settings.Dispose();
+        }
+
+        [Fact]
+        public void SaleOnACorrectedTerminalIsApprovedWithTheSignaturePostedAndTheOrderUpdated()
+        {
+            File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30122010000000000000?\ncvm=signature\n");
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Terminal window = authenticate.FormSwipe;
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount", TimeSpan.FromSeconds(60)));
+                Options.WriteKey("check_order_info", CheckState.Checked);
+                Assert.Contains("<Id>184549508</Id>", File.ReadAllText(ChipDnaDirectory.GetPathToChipDnaFile("SwIPeDevice.config.xml")));
+                foreach (char key in "7.25")
+                {
+                    window.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { key });
+                }
+                Timer confirm = new Timer { Interval = 100 };
+                confirm.Tick += (s, e) =>
+                {
+                    OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
+                    if (orderInfo != null)
+                    {
+                        StartTests.Field<TextBox>(orderInfo, "textBoxOrderDesc").Text = "Two mugs";
+                        StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
+                    }
+                };
+                confirm.Start();
+                StartTests.Field<Button>(window, "buttonCharge").PerformClick();
+                string log = Path.Combine(gateway.Folder, "received.log");
+                Assert.True(SaleTests.Pump(() => File.ReadAllLines(log).Count(l => l.Contains("\"type\":\"update\"") && l.Contains("\"transaction_id\":\"" + Options.ReadKey("last_transaction_id") + "\"")) == 2));
+                confirm.Dispose();
+
+                string[] posted = File.ReadAllLines(log);
+                Assert.Contains(posted, l => l.Contains("\"type\":\"sale\",\"amount\":\"7.25\""));
+                Assert.Contains(posted, l => l.Contains("\"order_description\":\"Two mugs\""));
+                Assert.Contains(posted, l => l.Contains("\"signature_image\":\"iVBOR"));
+                window.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FinishedTransactionsMapToTheResultTheFlowShows()
+        {
+            ChipDnaOmniDevice device = new ChipDnaOmniDevice(new ClientHelper("SWIPE", "localhost", 1, "", "key"), new DeviceManager(new Form()), PhysicalDeviceType.SybenoLane3000);
+            List<ChipDnaTransactionCompleteEventArgs> completed = new List<ChipDnaTransactionCompleteEventArgs>();
+            bool rejected = false;
+            device.TransactionCompleted += (s, e) => completed.Add(e);
+            device.CredentialsRejected += (s, e) => rejected = true;
+            MethodInfo finished = typeof(ChipDnaOmniDevice).GetMethod("ChipDnaClientLib_TransactionFinishedEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<string, string, TransactionResultCode[]> finish = (key, value) =>
+            {
+                completed.Clear();
+                EventParameters parameters = new EventParameters();
+                parameters.Add(key, value);
+                parameters.Add("TRANSACTION_ID", "10000001");
+                finished.Invoke(device, new object[] { null, parameters });
+                return completed.Select(c => c.Result).ToArray();
+            };
+
+            Assert.Equal(new[] { TransactionResultCode.Terminated }, finish("ERRORS", "OperationCancelled"));
+            Assert.Equal(new[] { TransactionResultCode.TmsUpdateNeeded }, finish("ERRORS", "InvalidTerminalInitialization"));
+            Assert.Equal(new[] { TransactionResultCode.AmountRejected, TransactionResultCode.ChipCardUnexpectedlyRemoved }, finish("ERRORS", "CustomerRejectedAmount,CardRemoved"));
+            Assert.Equal(new[] { TransactionResultCode.Error }, finish("ERRORS", "NoSuchError"));
+            Assert.Equal(new[] { TransactionResultCode.Declined }, finish("TRANSACTION_RESULT", "RetryFailedRequest"));
+            Assert.Equal("Retry", completed[0].ErrorMessage);
+            Assert.Equal(new[] { TransactionResultCode.Approved }, finish("TRANSACTION_RESULT", "APPROVED"));
+            Assert.Equal("10000001", completed[0].GatewayTransactionId);
+            Assert.Equal(new[] { TransactionResultCode.Error }, finish("TRANSACTION_RESULT", "Pending"));
+            Assert.False(rejected);
+            Assert.Equal(new[] { TransactionResultCode.CredentialsRejected }, finish("ERRORS", "MerchantVerificationFailed"));
+            Assert.True(rejected);
+            Assert.False(device.IsAvailable);
+        }
+    }
+}
