@@ -44,7 +44,7 @@ namespace SwIPe.Tests
         }
 
         [Fact]
-        public void SaleOnACorrectedTerminalIsApprovedWithTheSignaturePostedAndTheOrderUpdated()
+        public void SaleOnACorrectedTerminalIsApprovedWithTheSignatureAndOrderPostedAndUnpluggingStopsTheServer()
         {
             File.WriteAllText(card, "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30122010000000000000?\ncvm=signature\n");
             using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
@@ -77,6 +77,11 @@ namespace SwIPe.Tests
                 Assert.Contains(posted, l => l.Contains("\"type\":\"sale\",\"amount\":\"7.25\""));
                 Assert.Contains(posted, l => l.Contains("\"order_description\":\"Two mugs\""));
                 Assert.Contains(posted, l => l.Contains("\"signature_image\":\"iVBOR"));
+
+                //  Unplugged, the terminal's server is stopped after the removal delay
+                Assert.True(ChipDnaServerProcess.IsRunning);
+                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
+                Assert.True(SaleTests.Pump(() => !ChipDnaServerProcess.IsRunning));
                 window.Dispose();
             }
         }
