@@ -89,7 +89,11 @@ namespace AxctlUSBHID
             string card;
             try
             {
-                card = File.ReadAllText(cardFile);
+                //  Read without keeping the writer out; a half-written file is read again when the write ends
+                using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    card = reader.ReadToEnd();
+                }
             }
             catch (IOException)
             {

@@ -188,11 +188,21 @@ namespace SwIPeDeviceServer
         private static void Transact(Dictionary<string, string> parameters)
         {
             string cardFile = Environment.GetEnvironmentVariable("SWIPE_STANDIN_CARD");
-            while (!cancelled && !(File.Exists(cardFile) && File.ReadAllLines(cardFile).Count(l => l.StartsWith(";")) == 1))
+            string[] card = new string[0];
+            while (!cancelled && card.Count(l => l.StartsWith(";")) != 1)
             {
                 Thread.Sleep(200);
+                try
+                {
+                    using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    {
+                        card = reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    }
+                }
+                catch (IOException)
+                {
+                }
             }
-            string[] card = cancelled ? new string[0] : File.ReadAllLines(cardFile);
             Dictionary<string, string> finished = new Dictionary<string, string> { { "REFERENCE", parameters["REFERENCE"] } };
             if (cancelled)
             {
