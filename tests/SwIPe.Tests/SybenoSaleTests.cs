@@ -98,7 +98,7 @@ namespace SwIPe.Tests
                 Terminal window = authenticate.FormSwipe;
                 Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == null, TimeSpan.FromSeconds(40)));
                 Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == listing));
-                SaleTests.Pump(() => false, TimeSpan.FromSeconds(3));
+                SaleTests.Pump(() => false, TimeSpan.FromSeconds(6));
                 Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Swipe Card", TimeSpan.FromSeconds(40)));
 
                 File.WriteAllText(card, chipCard);

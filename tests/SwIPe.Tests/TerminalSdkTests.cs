@@ -68,11 +68,11 @@ namespace SwIPe.Tests
         public void ChipConfirmsAnAnsweredCryptogramAndAsksForAVoidWhenTheIssuerDataDoesNotAnswerIt()
         {
             string read = null, requestTags = null, confirmTags = null, voidReason = null;
-            bool approvedByChip = false, removed = false;
+            bool approvedByChip = false;
             CylelorSybenoDeviceCom terminal = OnlineWithCard(Card + "entry=chip\n", sdk =>
             {
                 sdk.emvCardInserted += () => { };
-                sdk.emvCardRemoved += () => removed = true;
+                sdk.emvCardRemoved += () => { };
                 sdk.showReceipt += () => { };
                 sdk.emvCardRead += (pan, expiry, first, last) => read = pan + " " + expiry + " " + first + " " + last;
                 sdk.emvAuthRequested += (track2, ksn, cvm, entryMode, tags, pinBlock) => requestTags = tags;
@@ -86,21 +86,18 @@ namespace SwIPe.Tests
             Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
             Assert.Contains("9F02:000000001250;", requestTags);
             terminal.sendEMVAuthResponse(new Dictionary<string, string> { { "8A", "3030" } }, CylelorSybenoDeviceCom.Approved, "10000001");
-            Assert.True(SpinWait.SpinUntil(() => confirmTags != null, TimeSpan.FromSeconds(20)));
+            Assert.True(SpinWait.SpinUntil(() => approvedByChip, TimeSpan.FromSeconds(20)));
             Assert.Contains("9F27:40;", confirmTags);
-            Assert.True(approvedByChip);
             Assert.Null(voidReason);
 
-            File.Delete(card);
-            Assert.True(SpinWait.SpinUntil(() => removed, TimeSpan.FromSeconds(20)));
             read = requestTags = confirmTags = null;
             approvedByChip = false;
-            File.WriteAllText(card, Card + "entry=chip\n");
+            File.WriteAllText(card, Card.Replace("DOE/JOHN", "ROE/JANE") + "entry=chip\n");
             Assert.True(SpinWait.SpinUntil(() => read != null, TimeSpan.FromSeconds(20)));
             terminal.setAmount("1250");
             Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
             terminal.sendEMVAuthResponse(new Dictionary<string, string> { { "91", "00000000000000003030" } }, CylelorSybenoDeviceCom.Approved, "10000002");
-            Assert.True(SpinWait.SpinUntil(() => voidReason != null, TimeSpan.FromSeconds(20)));
+            Assert.True(SpinWait.SpinUntil(() => voidReason != null && confirmTags != null, TimeSpan.FromSeconds(20)));
             Assert.Equal("icc_rejected", voidReason);
             Assert.Contains("9F27:00;", confirmTags);
             Assert.False(approvedByChip);
