@@ -57,21 +57,11 @@ namespace SwIPe.Tests
                 {
                     window.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { key });
                 }
-                Timer confirm = new Timer { Interval = 100 };
-                confirm.Tick += (s, e) =>
-                {
-                    OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
-                    if (orderInfo != null)
-                    {
-                        StartTests.Field<TextBox>(orderInfo, "textBoxOrderDesc").Text = "Two mugs";
-                        StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
-                    }
-                };
-                confirm.Start();
-                StartTests.Field<Button>(window, "buttonCharge").PerformClick();
+                SaleTests.ConfirmOrderInfo(
+                    orderInfo => StartTests.Field<TextBox>(orderInfo, "textBoxOrderDesc").Text = "Two mugs",
+                    () => StartTests.Field<Button>(window, "buttonCharge").PerformClick());
                 string log = Path.Combine(gateway.Folder, "received.log");
                 Assert.True(SaleTests.Pump(() => File.ReadAllLines(log).Count(l => l.Contains("\"type\":\"update\"") && l.Contains("\"transaction_id\":\"" + Options.ReadKey("last_transaction_id") + "\"")) == 2));
-                confirm.Dispose();
 
                 string[] posted = File.ReadAllLines(log);
                 Assert.Contains(posted, l => l.Contains("\"type\":\"sale\",\"amount\":\"7.25\""));

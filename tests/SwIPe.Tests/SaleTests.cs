@@ -132,7 +132,7 @@ namespace SwIPe.Tests
             ConfirmOrderInfo(fill, () => StartTests.Field<Button>(terminal, "buttonCharge").PerformClick());
         }
 
-        private static void ConfirmOrderInfo(Action<OrderInfo> fill, Action action)
+        internal static void ConfirmOrderInfo(Action<OrderInfo> fill, Action action)
         {
             System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
             confirm.Tick += (s, e) =>
