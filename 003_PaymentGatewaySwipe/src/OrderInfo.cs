@@ -392,12 +392,8 @@ namespace PaymentGatewaySwipe
                 this.isformCloseX = false;
                 TransactionInfo.OrderInformation = orderInformation;
                 TransactionInfo.OrderInformationDictionary = orderInformationDictionary;
-            }
-            else
-            {
-                // buttonOK has DialogResult.OK, so it must be reset to None to keep the dialog
-                // open after a failed check.
-                DialogResult = DialogResult.None;
+                // Set only after a passed check, so a failed one leaves the dialog open.
+                DialogResult = DialogResult.OK;
             }
         }
 
@@ -1081,7 +1077,6 @@ namespace PaymentGatewaySwipe
             // 
             // buttonOK
             // 
-            this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.buttonOK.Font = new System.Drawing.Font("IBM Plex Sans", 8.25F);
             this.buttonOK.Location = new System.Drawing.Point(0, 13);
             this.buttonOK.Margin = new System.Windows.Forms.Padding(0, 3, 3, 3);

@@ -86,16 +86,8 @@ namespace AxctlUSBHID
 
         private void Swipe(string cardFile)
         {
-            string card;
-            try
-            {
-                //  Read without keeping the writer out; a half-written file is read again when the write ends
-                using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                {
-                    card = reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
+            string card = CardFile.ReadWhole(cardFile);
+            if (card == null)
             {
                 return;
             }

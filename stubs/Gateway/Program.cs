@@ -2,12 +2,12 @@
 // answers the query API from the accounts in accounts.json and takes transactions: a sale or
 // authorisation is approved for a known key, a positive amount and a card whose number passes the
 // Luhn check and has not expired; a bad card is declined and anything else is an error. Tracks
-// encrypted by the stand-in readers (key derived from the KSN) are read the same way; a chip sale is
-// answered with the response code (8A) and issuer authentication data (91) computed from its
-// cryptogram (9F26) in emv_auth_response_data. Everything it receives is appended to
-// received.log beside it. Its certificate (cert.pem, for localhost, with a subject of its own so that
-// Mono's store keeps it beside those of other copies) is made on the first start; the start script and
-// the tests make Mono trust it with cert-sync.
+// encrypted by the stand-in readers (key derived from the KSN; the Magtek's MagneSafe fields too)
+// are read the same way; a chip sale is answered with the response code (8A) and issuer
+// authentication data (91) computed from its cryptogram (9F26) in emv_auth_response_data. Everything
+// it receives is appended to received.log beside it. Its certificate (cert.pem, for localhost, with a
+// subject of its own so that Mono's store keeps it beside those of other copies) is made on the first
+// start; the start script and the tests make Mono trust it with cert-sync.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -138,8 +138,9 @@ app.MapPost("/api/transact.php", async (HttpRequest request) =>
         return Answer(1, type == "update" ? "Transaction updated" : type == "void" ? "Transaction Void Successful" : "SUCCESS", "100", form["transaction_id"]);
     }
 
-    if (!string.IsNullOrEmpty(form["encrypted_ksn"]) && !string.IsNullOrEmpty(form["encrypted_track_2"]))
-        ((Dictionary<string, string>)form)["track_2"] = Decrypt(form["encrypted_ksn"], form["encrypted_track_2"]);
+    foreach (string reader in new[] { "encrypted", "magnesafe" })
+        if (!string.IsNullOrEmpty(form[reader + "_ksn"]) && !string.IsNullOrEmpty(form[reader + "_track_2"]))
+            ((Dictionary<string, string>)form)["track_2"] = Decrypt(form[reader + "_ksn"], form[reader + "_track_2"]);
     string card = CardNumber(form, out string expiry);
     bool hasEncryptedCard = new[] { "encrypted_track_2", "magnesafe_track_2", "encrypted_data", "emv_tags" }.Any(k => !string.IsNullOrEmpty(form[k]));
     if (card == null && !hasEncryptedCard)

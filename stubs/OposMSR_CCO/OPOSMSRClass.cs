@@ -112,16 +112,8 @@ namespace OposMSR_CCO
 
         private void Swipe(string cardFile)
         {
-            string card;
-            try
-            {
-                //  Read without keeping the writer out; a half-written file is read again when the write ends
-                using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                {
-                    card = reader.ReadToEnd();
-                }
-            }
-            catch (IOException)
+            string card = CardFile.ReadWhole(cardFile);
+            if (card == null)
             {
                 return;
             }

@@ -371,19 +371,12 @@ namespace RBA_SDK
         //  chip declines after the host approved)
         private static void PresentCard(string cardFile)
         {
-            string[] lines;
-            try
-            {
-                //  Read without keeping the writer out; a half-written file is read again when the write ends
-                using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                {
-                    lines = reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                }
-            }
-            catch (IOException)
+            string card = CardFile.ReadWhole(cardFile);
+            if (card == null)
             {
                 return;
             }
+            string[] lines = card.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             string presented = string.Join("\n", lines) + File.GetLastWriteTimeUtc(cardFile).Ticks;
             string[] read = lines.Where(l => l.StartsWith("%") || l.StartsWith(";")).Select(t => t.Trim('%', ';', '?')).ToArray();
             if (!online || read.Length < 2 || presented == lastPresented)

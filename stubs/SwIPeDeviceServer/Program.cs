@@ -191,17 +191,7 @@ namespace SwIPeDeviceServer
             string[] card = new string[0];
             while (!cancelled && card.Count(l => l.StartsWith(";")) != 1)
             {
-                Thread.Sleep(200);
-                try
-                {
-                    using (StreamReader reader = new StreamReader(new FileStream(cardFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
-                    {
-                        card = reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    }
-                }
-                catch (IOException)
-                {
-                }
+                card = (CardFile.ReadWhole(cardFile) ?? "").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             }
             Dictionary<string, string> finished = new Dictionary<string, string> { { "REFERENCE", parameters["REFERENCE"] } };
             if (cancelled)

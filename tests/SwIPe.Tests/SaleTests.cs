@@ -112,10 +112,20 @@ namespace SwIPe.Tests
                     orderInfo.Controls.Find("merchant_defined_field_1", true)[0].Text = "Sales";
                     ((CheckBox)orderInfo.Controls.Find("merchant_defined_field_2", true)[0]).Checked = true;
                     ((ComboBox)orderInfo.Controls.Find("merchant_defined_field_3", true)[0]).SelectedItem = "South";
+                    TextBox tax = StartTests.Field<TextBox>(orderInfo, "textBoxTaxAmount");
+                    tax.Text = "1,25";
+                    System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 100 };
+                    dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => Console.Error.WriteLine("FORM " + f.GetType().Name + " " + f.Visible)); dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+                    dismiss.Start();
+                    StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
+                    dismiss.Dispose();
+                    Assert.Contains(orderInfo, Application.OpenForms.Cast<Form>());
+                    tax.Text = "1.25";
                 });
                 string log = File.ReadAllText(Path.Combine(gateway.Folder, "received.log"));
                 Assert.Contains("\"amount\":\"3.00\"", log);
                 Assert.Contains("\"order_id\":\"A-17\"", log);
+                Assert.Contains("\"tax\":\"1.25\"", log);
                 Assert.Contains("\"merchant_defined_field_1\":\"Sales\",\"merchant_defined_field_2\":\"on\",\"merchant_defined_field_3\":\"South\"", log);
                 authenticate.FormSwipe.Dispose();
             }
@@ -137,12 +147,14 @@ namespace SwIPe.Tests
             System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 100 };
             confirm.Tick += (s, e) =>
             {
+                confirm.Stop();
                 OrderInfo orderInfo = Application.OpenForms.OfType<OrderInfo>().FirstOrDefault(f => f.Visible);
                 if (orderInfo != null)
                 {
                     fill(orderInfo);
                     StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
                 }
+                confirm.Start();
             };
             confirm.Start();
             action();
