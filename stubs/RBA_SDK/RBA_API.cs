@@ -10,8 +10,9 @@
 // deleting it removes an inserted card (M9). A swipe is reported (M19) and, once the host takes it
 // and the amount is set (M13), sent for authorisation (M50); a chip card is inserted (M9), read
 // (M33_02), asks for authorisation with its cryptogram once the amount is set (M33_03) and answers
-// the host's response (M104) with its second stage (M33_05). Card data goes out encrypted under a
-// key derived from the KSN while the configuration says so (91.1 = 11).
+// the host's response (M104) with its second stage (M33_05). While key entry is on (7.29 not 0) the
+// card is keyed in instead, reported as a swipe is but sent with source T. Card data goes out
+// encrypted under a key derived from the KSN while the configuration says so (91.1 = 11).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -117,6 +118,7 @@ namespace RBA_SDK
         private static Stage stage;
         private static string[] tracks;
         private static string swipe;
+        private static string entrySource;
         private static Dictionary<string, string> cardSettings;
         private static bool chipInserted;
         private static string amount = "";
@@ -367,8 +369,8 @@ namespace RBA_SDK
         }
 
         //  The card file holds the tracks (one a line, %... and ;...) and may say "entry=chip" (the card
-        //  is inserted), "cvm=signature" (the chip asks for a signature) and "second_stage=decline" (the
-        //  chip declines after the host approved)
+        //  is inserted), "cvm=signature" (the chip asks for a signature), "second_stage=decline" (the
+        //  chip declines after the host approved) and "cvv=123" (keyed in with the number and expiry)
         private static void PresentCard(string cardFile)
         {
             string card = CardFile.ReadWhole(cardFile);
@@ -396,7 +398,8 @@ namespace RBA_SDK
             string encrypted = Hex(ksn) + ":2::" + Encrypt(ksn, ";" + tracks[1] + "?");
 
             string setting;
-            if (cardSettings.TryGetValue("entry", out setting) && setting == "chip" && GetConfiguration("19.1") == "1")
+            bool keyed = GetConfiguration("7.29") != "" && GetConfiguration("7.29") != "0";
+            if (!keyed && cardSettings.TryGetValue("entry", out setting) && setting == "chip" && GetConfiguration("19.1") == "1")
             {
                 chipInserted = true;
                 stage = Stage.ChipRead;
@@ -419,13 +422,25 @@ namespace RBA_SDK
                 return;
             }
             stage = Stage.Swiped;
+            swipe = GetConfiguration("91.1") == "11" ? encrypted : track1 + (char)0x1C + tracks[1];
+            entrySource = "B";
+            if (keyed)
+            {
+                //  Keyed in on the terminal (key entry on, 7.29 not 0): no service code; number=YYMM=CVV,
+                //  encrypted as a swipe is while the terminal encrypts
+                profile.Remove("000413");
+                string cvv;
+                cardSettings.TryGetValue("cvv", out cvv);
+                string keyedCard = pan + "=" + tracks[1].Split('=')[1].Substring(0, 4) + "=" + cvv;
+                swipe = GetConfiguration("91.1") == "11" ? Hex(ksn) + ":2::" + Encrypt(ksn, keyedCard) : keyedCard;
+                entrySource = "T";
+            }
             Report(MESSAGE_ID.M19, () =>
             {
                 parameters[PARAMETER_ID.P118_Account_Data_Orgin] = "1";
                 parameters[PARAMETER_ID.P122_Request_Counter] = transactionCounter.ToString();
                 parameters[PARAMETER_ID.P123_Account_number] = pan;
             });
-            swipe = GetConfiguration("91.1") == "11" ? encrypted : track1 + (char)0x1C + tracks[1];
         }
 
         private static void RemoveCard()
@@ -452,7 +467,7 @@ namespace RBA_SDK
                 stage = Stage.Done;
                 Report(MESSAGE_ID.M50, () =>
                 {
-                    parameters[PARAMETER_ID.P237_Account_data_Source] = "B";
+                    parameters[PARAMETER_ID.P237_Account_data_Source] = entrySource;
                     parameters[PARAMETER_ID.P238_Magnetic_Swipe_Information] = swipe;
                     parameters[PARAMETER_ID.P244_Amount] = amount;
                 }, CustomerConfirms);

@@ -10,7 +10,8 @@
 //   when its id (its USB id read as a number) is the configured one; otherwise DeviceIdMismatch with
 //   the right id.
 // - StartTransaction takes the card in SWIPE_STANDIN_CARD (waiting for the file) and sends a sale,
-//   or an authorisation without AUTO_CONFIRM, to the gateway; a card with "cvm=signature" has the
+//   or an authorisation without AUTO_CONFIRM, to the gateway (with PAN_KEY_ENTRY=True keyed in:
+//   number, expiry and a "cvv=" line's CVV); a card with "cvm=signature" has the
 //   signature verified and its image returned; TransactionFinishedEvent carries the gateway's result.
 //   A REFERENCE used before is DuplicateOrderId; TerminateTransaction ends a waiting one as
 //   OperationCancelled.
@@ -204,13 +205,25 @@ namespace SwIPeDeviceServer
 
             string track2 = card.First(l => l.StartsWith(";"));
             bool sale = parameters.ContainsKey("AUTO_CONFIRM") && parameters["AUTO_CONFIRM"] == "true";
-            NameValueCollection reply = HttpUtility.ParseQueryString(Gateway("transact.php", new NameValueCollection
+            NameValueCollection sent = new NameValueCollection
             {
                 { "type", sale ? "sale" : "auth" },
                 { "amount", (decimal.Parse(parameters["AMOUNT"]) / 100).ToString("0.00") },
-                { "track_2", track2 },
                 { "order_id", parameters["REFERENCE"] }
-            }));
+            };
+            if (parameters.ContainsKey("PAN_KEY_ENTRY") && parameters["PAN_KEY_ENTRY"] == "True")
+            {
+                //  Keyed in on the terminal: the number, the expiry as MMYY and the CVV, no track
+                string[] keyed = track2.Trim(';', '?').Split('=');
+                sent.Add("ccnumber", keyed[0]);
+                sent.Add("ccexp", keyed[1].Substring(2, 2) + keyed[1].Substring(0, 2));
+                sent.Add("cvv", card.Where(l => l.StartsWith("cvv=")).Select(l => l.Substring(4)).FirstOrDefault() ?? "");
+            }
+            else
+            {
+                sent.Add("track_2", track2);
+            }
+            NameValueCollection reply = HttpUtility.ParseQueryString(Gateway("transact.php", sent));
             bool approved = reply["response"] == "1";
             if (approved && card.Contains("cvm=signature"))
             {

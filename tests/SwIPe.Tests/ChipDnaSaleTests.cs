@@ -53,13 +53,7 @@ namespace SwIPe.Tests
                 Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount", TimeSpan.FromSeconds(60)));
                 Options.WriteKey("check_order_info", CheckState.Checked);
                 Assert.Contains("<Id>184549508</Id>", File.ReadAllText(ChipDnaDirectory.GetPathToChipDnaFile("SwIPeDevice.config.xml")));
-                foreach (char key in "7.25")
-                {
-                    window.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { key });
-                }
-                SaleTests.ConfirmOrderInfo(
-                    orderInfo => StartTests.Field<TextBox>(orderInfo, "textBoxOrderDesc").Text = "Two mugs",
-                    () => StartTests.Field<Button>(window, "buttonCharge").PerformClick());
+                SaleTests.Charge(window, "7.25", orderInfo => StartTests.Field<TextBox>(orderInfo, "textBoxOrderDesc").Text = "Two mugs");
                 string log = Path.Combine(gateway.Folder, "received.log");
                 Assert.True(SaleTests.Pump(() => File.ReadAllLines(log).Count(l => l.Contains("\"type\":\"update\"") && l.Contains("\"transaction_id\":\"" + Options.ReadKey("last_transaction_id") + "\"")) == 2));
 
@@ -72,6 +66,22 @@ namespace SwIPe.Tests
                 Assert.True(ChipDnaServerProcess.IsRunning);
                 Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
                 Assert.True(SaleTests.Pump(() => !ChipDnaServerProcess.IsRunning));
+                window.Dispose();
+            }
+        }
+
+        [Fact]
+        public void CardKeyedInOnTheTerminalIsSentAsKeyed()
+        {
+            File.WriteAllText(card, SaleTests.GoodCard + "cvv=123\n");
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Terminal window = authenticate.FormSwipe;
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount", TimeSpan.FromSeconds(60)));
+                StartTests.Field<CheckBox>(window, "checkBoxKeyIn").Checked = true;
+                SaleTests.Charge(window, "3", orderInfo => { });
+                Assert.True(SaleTests.Pump(() => !string.IsNullOrEmpty(Options.ReadKey("last_transaction_id"))));
+                Assert.Contains("\"ccnumber\":\"4111111111111111\",\"ccexp\":\"1230\",\"cvv\":\"123\"", File.ReadAllText(Path.Combine(gateway.Folder, "received.log")));
                 window.Dispose();
             }
         }

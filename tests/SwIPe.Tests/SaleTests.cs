@@ -13,7 +13,7 @@ namespace SwIPe.Tests
     [Collection("gateway")]
     public class SaleTests : IDisposable
     {
-        private const string GoodCard = "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n";
+        internal const string GoodCard = "%B4111111111111111^DOE/JOHN^3012101000000000000000000?\n;4111111111111111=30121010000000000000?\n";
         private readonly GatewayStandIn gateway;
         private readonly string card = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".card");
         private readonly TestRegistry settings = new TestRegistry();
@@ -135,6 +135,12 @@ namespace SwIPe.Tests
         {
             File.WriteAllText(card, GoodCard);
             Assert.True(Pump(() => Lcd(terminal) == "Enter Amount"));
+            Charge(terminal, amount, fill);
+        }
+
+        //  Types the amount on the keypad, charges it and confirms the order window
+        internal static void Charge(Terminal terminal, string amount, Action<OrderInfo> fill)
+        {
             foreach (char key in amount)
             {
                 terminal.GetType().GetMethod("TypeAmount", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { key });

@@ -67,6 +67,27 @@ namespace SwIPe.Tests
         }
 
         [Fact]
+        public void CardKeyedInOnTheIpp320IsSentAsKeyed()
+        {
+            using (Authenticate authenticate = SignedInOnceTheTerminalIsBack("0B00:0060=COM6"))
+            {
+                Terminal window = authenticate.FormSwipe;
+                StartTests.Field<CheckBox>(window, "checkBoxKeyIn").Checked = true;
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Key In Card"));
+                File.WriteAllText(card, SaleTests.GoodCard + "cvv=123\n");
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount"));
+                SaleTests.Charge(window, "4", orderInfo => { });
+                Assert.True(SaleTests.Pump(() => !string.IsNullOrEmpty(Options.ReadKey("last_transaction_id"))));
+                Assert.Contains(File.ReadAllLines(Log), l => l.Contains("\"amount\":\"4.00\"") && l.Contains("\"txtEntryMode\":\"keyed\""));
+                //  Unticked, the terminal (which keeps its configuration) swipes again
+                StartTests.Field<CheckBox>(window, "checkBoxKeyIn").Checked = false;
+                Assert.Equal("Swipe Card", SaleTests.Lcd(window));
+                StartTests.Field<DeviceManager>(window, "deviceManager").Disconnect();
+                window.Dispose();
+            }
+        }
+
+        [Fact]
         public void Isc250ReportsAChipSaleOnlyOnceBothHostAndChipApprovedInEitherOrder()
         {
             foreach (bool hostFirst in new[] { true, false })
@@ -85,22 +106,30 @@ namespace SwIPe.Tests
             }
         }
 
-        //  Signs in with the terminal listed, waits for the profile to be pushed and the terminal to come
-        //  back, inserts the card, charges 12.50 and returns what the chip's answer posted for the sale;
-        //  an approved sale (one the chip updates) ends with the Terminal in the tray
-        private string ChipSale(string listing, string chipCard, string awaited)
+        //  Signs in with the terminal listed and waits for the profile to be pushed and the terminal to
+        //  come back
+        private static Authenticate SignedInOnceTheTerminalIsBack(string listing)
         {
             string port = listing.Split('=')[1];
             Registry.CurrentUser.CreateSubKey(Options.PathToComPorts).SetValue(DeviceSybeno.DeviceNameInRegistryWithSybenoDrivers, port);
             Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", listing);
-            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            Authenticate authenticate = SignInTests.SignedIn("merchant");
+            Terminal window = authenticate.FormSwipe;
+            Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == null, TimeSpan.FromSeconds(40)));
+            Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == listing));
+            SaleTests.Pump(() => false, TimeSpan.FromSeconds(6));
+            Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Swipe Card", TimeSpan.FromSeconds(40)));
+            return authenticate;
+        }
+
+        //  Inserts the card on the terminal once it is back, charges 12.50 and returns what the chip's
+        //  answer posted for the sale; an approved sale (one the chip updates) ends with the Terminal in
+        //  the tray
+        private string ChipSale(string listing, string chipCard, string awaited)
+        {
+            using (Authenticate authenticate = SignedInOnceTheTerminalIsBack(listing))
             {
                 Terminal window = authenticate.FormSwipe;
-                Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == null, TimeSpan.FromSeconds(40)));
-                Assert.True(SaleTests.Pump(() => Environment.GetEnvironmentVariable("SWIPE_STANDIN_DEVICES") == listing));
-                SaleTests.Pump(() => false, TimeSpan.FromSeconds(6));
-                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Swipe Card", TimeSpan.FromSeconds(40)));
-
                 File.WriteAllText(card, chipCard);
                 Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount"));
                 foreach (char key in "12.5")
