@@ -112,10 +112,11 @@ namespace SwIPe.Tests
                     orderInfo.Controls.Find("merchant_defined_field_1", true)[0].Text = "Sales";
                     ((CheckBox)orderInfo.Controls.Find("merchant_defined_field_2", true)[0]).Checked = true;
                     ((ComboBox)orderInfo.Controls.Find("merchant_defined_field_3", true)[0]).SelectedItem = "South";
+                    //  A tax amount the check refuses keeps the window open for the correction
                     TextBox tax = StartTests.Field<TextBox>(orderInfo, "textBoxTaxAmount");
                     tax.Text = "1,25";
                     System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 100 };
-                    dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => Console.Error.WriteLine("FORM " + f.GetType().Name + " " + f.Visible)); dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+                    dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
                     dismiss.Start();
                     StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
                     dismiss.Dispose();
