@@ -485,6 +485,12 @@ namespace PaymentGatewaySwipe
 
         public void HandleDeviceStatusChanged()
         {
+            //  Key In is offered only where the attached device keys cards; unticking it goes back to Swipe
+            checkBoxKeyIn.Enabled = deviceManager.DoesDeviceSupportKeyInCardNumber();
+            if (!checkBoxKeyIn.Enabled)
+            {
+                checkBoxKeyIn.Checked = false;
+            }
             changeLCDText(Device.FormatString(StatusMessage(deviceManager.getDeviceStatus(), checkBoxKeyIn.Checked).ToString()));
         }
 

@@ -87,6 +87,29 @@ namespace SwIPe.Tests
         }
 
         [Fact]
+        public void KeyInIsNotOfferedOnATerminalThatCannotKeyCardsAndTheSaleGoesWithTheCardRead()
+        {
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "11CA:0201");
+            File.WriteAllText(card, SaleTests.GoodCard + "cvv=123\n");
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Terminal window = authenticate.FormSwipe;
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount", TimeSpan.FromSeconds(60)));
+                CheckBox keyIn = StartTests.Field<CheckBox>(window, "checkBoxKeyIn");
+                Assert.False(keyIn.Enabled);
+                keyIn.Checked = true;
+                Assert.False(keyIn.Checked);
+                SaleTests.Charge(window, "13.40", orderInfo => { });
+                string log = Path.Combine(gateway.Folder, "received.log");
+                Assert.True(SaleTests.Pump(() => File.ReadAllLines(log).Any(l => l.Contains("\"amount\":\"13.40\""))));
+                string sale = File.ReadAllLines(log).Single(l => l.Contains("\"amount\":\"13.40\""));
+                Assert.Contains("\"track_2\":", sale);
+                Assert.DoesNotContain("ccnumber", sale);
+                window.Dispose();
+            }
+        }
+
+        [Fact]
         public void FinishedTransactionsMapToTheResultTheFlowShows()
         {
             ChipDnaOmniDevice device = new ChipDnaOmniDevice(new ClientHelper("SWIPE", "localhost", 1, "", "key"), new DeviceManager(new Form()), PhysicalDeviceType.SybenoLane3000);
