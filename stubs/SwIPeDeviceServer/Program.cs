@@ -6,13 +6,12 @@
 // "Response" or "Event<TAB>name", then KEY=value fields (values URL-escaped), tab-separated.
 // - ConnectAndConfigure checks the security key against the gateway (SWIPE_STANDIN_GATEWAY, the
 //   gateway stand-in's host): an unknown key is MerchantVerificationFailed. The terminal (answering a
-//   second later) is available
-//   when its id (its USB id read as a number) is the configured one; otherwise DeviceIdMismatch with
-//   the right id.
+//   second later) is available when its id (its USB id read as a number) is the configured one;
+//   otherwise DeviceIdMismatch with the right id.
 // - StartTransaction takes the card in SWIPE_STANDIN_CARD (waiting for the file) and sends a sale,
 //   or an authorisation without AUTO_CONFIRM, to the gateway (with PAN_KEY_ENTRY=True keyed in:
-//   number, expiry and a "cvv=" line's CVV); a card with "cvm=signature" has the
-//   signature verified and its image returned; TransactionFinishedEvent carries the gateway's result.
+//   number, expiry and a "cvv=" line's CVV); a card with "cvm=signature" has the signature verified
+//   and its image returned; TransactionFinishedEvent carries the gateway's result.
 //   A REFERENCE used before is DuplicateOrderId; TerminateTransaction ends a waiting one as
 //   OperationCancelled.
 // - RequestTmsUpdate answers with TmsUpdateEvent and the terminal's availability.
