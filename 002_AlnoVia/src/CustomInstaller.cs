@@ -64,8 +64,8 @@ namespace AlnoVia
                 case 1:
                     MessageBox.Show("You must restart your computer to apply these changes");
                     break;
-                // Only -2 fails the install. Exit codes 0, -1 and any other value let it finish
-                // silently.
+                // Only -2, also given when the setup cannot be started, fails the install. Exit
+                // codes 0, -1 and any other value let it finish silently.
                 case -2:
                     throw new InstallException("Error: Unable to install Sybeno USB Drivers.");
                 default:
@@ -128,6 +128,7 @@ namespace AlnoVia
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                return -2;
             }
 
             return sybenoDriversProcess.ExitCode;
@@ -149,6 +150,7 @@ namespace AlnoVia
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                return -2;
             }
 
             return sybenoDriversProcess.ExitCode;

@@ -466,6 +466,7 @@ namespace PaymentGatewaySwipe
                     DialogResult dialogResult = mOptions.ShowDialog();
 
                     mOptions.firstTimeRegEntry = false;
+                    mOptions.Dispose();
 
                     if (dialogResult != DialogResult.OK)
                     {

@@ -22,7 +22,7 @@ namespace PaymentGatewaySwipe
         public string CalculateCheckSum(string filePath)
         {
             // FileMode.Open throws if the file is missing; the stream is closed before returning.
-            using (var fileHashStream = new FileStream(filePath, FileMode.Open))
+            using (var fileHashStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 return CalculateSha256SumHex(fileHashStream);
             }

@@ -123,9 +123,8 @@ namespace PaymentGatewaySwipe
         /// </summary>
         public override bool IsCardKeyInSupported()
         {
-            // physicalDeviceType must have a value here, or .Value throws
-            // InvalidOperationException.
-            if (ChipDnaOmniDevice.DevicesSupportingCardKeyIn().Contains(this.physicalDeviceType.Value))
+            // A device with no type does not key cards.
+            if (this.physicalDeviceType.HasValue && ChipDnaOmniDevice.DevicesSupportingCardKeyIn().Contains(this.physicalDeviceType.Value))
                 return true;
 
             return false;

@@ -52,6 +52,7 @@ namespace PaymentGatewaySwipe
             }
 
             Log.Debug( "Starting ChipDNA process" );
+            chipDnaServerProcess?.Dispose();
             chipDnaServerProcess = new Process();
             chipDnaServerProcess.EnableRaisingEvents = true;
             chipDnaServerProcess.Exited += new EventHandler( ChipDnaServerProcess_Exited );
@@ -78,7 +79,10 @@ namespace PaymentGatewaySwipe
             // is killed only when none was started.
             if ( chipDnaServerProcess != null )
             {
-                chipDnaServerProcess.Kill();
+                if ( !chipDnaServerProcess.HasExited )
+                {
+                    chipDnaServerProcess.Kill();
+                }
                 chipDnaServerProcess.Dispose();
                 chipDnaServerProcess = null;
             }

@@ -204,8 +204,9 @@ namespace PaymentGatewaySwipe
                     {
                         var responseString = GatewayPost.PostData( GatewayInfo.getTransactUrl(), updateOrderPost );
                     }
-                    catch ( Exception )
+                    catch ( Exception ex )
                     {
+                        Log.Write( "Order information update failed:\r\n" + ex.ToString() );
                     }
                 }
             } );
@@ -364,8 +365,9 @@ namespace PaymentGatewaySwipe
             if ( !device.InitializeChipDnaTransaction( TransactionInfo.transAmount, TransactionInfo.OrderInformationDictionary ) )
             {
                 // A transaction that failed to start is unflagged at once, so the terminal is not
-                // held busy for fifteen minutes.
+                // held busy for fifteen minutes, and the terminal asks for an amount again.
                 isInTransaction = false;
+                RestartTransactionFlow();
                 return;
             }
 

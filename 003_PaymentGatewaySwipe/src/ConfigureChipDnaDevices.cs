@@ -103,11 +103,16 @@ namespace PaymentGatewaySwipe
             configFileParser.SetElementValueByName(ConfigurationNodes.Baudrate.ToString(), comBaudRate.ToString());
 
             // A development server URL already in the file (either the TMS or registration one) is
-            // kept: the staging switch is skipped and the fields still hold the values read from
-            // the file, so SetServerInConfig writes them back unchanged.
+            // kept: the staging switch is skipped and the fields take the values read from the
+            // file, so SetServerInConfig writes them back unchanged.
             if (!IsConfigSetToDevServerUrl())
             {
                 SetServerToStagingWhenInTestMode();
+            }
+            else
+            {
+                serverUrlTms = GetServerUrlTms();
+                serverUrlRegistration = GetServerUrlRegistration();
             }
 
             configFileParser.SetServerInConfig(serverUrlTms, serverUrlRegistration);

@@ -35,7 +35,7 @@ namespace PaymentGatewaySwipe
         public override bool detectDevices()
         {
             // A device kept from an earlier call is probed with GetStatus. If the probe throws,
-            // the device is dropped and searched for again.
+            // the device is closed, dropped and searched for again.
             if (iPadDevice != null)
             {
                 try
@@ -45,6 +45,7 @@ namespace PaymentGatewaySwipe
                 }
                 catch
                 {
+                    disconnect();
                     iPadDevice = null;
                 }
             }
@@ -119,8 +120,8 @@ namespace PaymentGatewaySwipe
             catch (IPADException ex)
             {
                 Log.Write("Failed to clear IPAD's current session data:" + Environment.NewLine + ex.ToString());
-                // Disconnecting clears the device reference, so the next detectDevices searches
-                // again.
+                // Disconnecting clears the device reference and presence, so the next
+                // detectDevices searches again.
                 disconnect();
             }
         }
@@ -158,6 +159,7 @@ namespace PaymentGatewaySwipe
             }
 
             iPadDevice = null;
+            isPresent = false;
         }
 
         private void iPadDevice_GetMSRCompleteEvent(object sender, CardRequestCompleteEventArgs e)

@@ -68,6 +68,11 @@ namespace PaymentGatewaySwipe
         /// </summary>
         private PhysicalDeviceType? lastConnectedChipDnaDeviceType;
         /// <summary>
+        /// The pending teardown after a terminal's removal; a ChipDNA terminal plugged in before it
+        /// fires stops it.
+        /// </summary>
+        private Timer removalDelayTimer;
+        /// <summary>
         /// Fingerprint of the key the current terminal was set up with. It is compared in
         /// IsSetUpFor to detect a sign-in with a different key. It is null when no key is stored.
         /// </summary>
@@ -477,13 +482,12 @@ namespace PaymentGatewaySwipe
                     // Because we get the "removal" event before the "plug-in" event when plugging
                     // in some devices (e.g., Sybeno Lane series), allow a little time before
                     // tearing down the ChipDNA server.
-                    var removalDelayTimer = new Timer
+                    this.removalDelayTimer = new Timer
                     {
                         Interval = 1500,
                     };
                     // The timer runs once: the first tick stops it, and then the server and Omni
-                    // device are torn down. It fires 1.5 s after the removal even if a device has
-                    // been plugged in meanwhile.
+                    // device are torn down. A ChipDNA terminal plugged in meanwhile stops it first.
                     removalDelayTimer.Tick += (EventHandler)((closureSender, closureEventArgs) =>
                         {
                             ((Timer)closureSender).Stop();
@@ -529,6 +533,7 @@ namespace PaymentGatewaySwipe
                 // Stops the legacy Sybeno path from opening the terminal that ChipDNA is about
                 // to own.
                 DeviceSybeno.IsDeviceDetectionEnabled = false;
+                this.removalDelayTimer?.Stop();
 
                 var connectedDeviceType = this.GetConnectedChipDnaDeviceType();
                 var eventAlreadyFired = false;

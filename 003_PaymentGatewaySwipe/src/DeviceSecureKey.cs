@@ -29,6 +29,10 @@ namespace PaymentGatewaySwipe
                 isEncrypted = true;
                 return true;
             }
+            if (USBHID.DeviceEnabled)
+            {
+                disconnect();
+            }
 
             if (USBHID.Open("IDTECH_SECUREKEY_USBHID") == Constants.OPOS_SUCCESS
                 && USBHID.ClaimDevice(1000) == Constants.OPOS_SUCCESS)
@@ -39,6 +43,10 @@ namespace PaymentGatewaySwipe
                 isPresent = true;
                 isEncrypted = USBHID.CapDataEncryption > 0;
                 resetDeviceStatus();
+            }
+            else
+            {
+                USBHID.Close();
             }
             return isPresent;
         }

@@ -28,7 +28,8 @@ namespace PaymentGatewaySwipe
 
         /// <summary>
         /// A reader that is already enabled and passes the health check is reported present without
-        /// reopening. Otherwise the reader is converted and then opened and claimed.
+        /// reopening; one that fails it is released and closed first. Otherwise the reader is
+        /// converted and then opened and claimed, and closed again if it cannot be claimed.
         /// </summary>
         public override bool detectDevices()
         {
@@ -43,6 +44,7 @@ namespace PaymentGatewaySwipe
                     isEncrypted = true;
                     return true;
                 }
+                disconnect();
             }
 
             //convert USBKB to USBHID
@@ -69,6 +71,7 @@ namespace PaymentGatewaySwipe
 
                     return true;
                 }
+                USBHID.Close();
             }
             return false;
         }
@@ -160,6 +163,10 @@ namespace PaymentGatewaySwipe
                             {
                                 hidHandle.Close();
                             }
+                        }
+                        else
+                        {
+                            hidHandle.Close();
                         }
 
                     }

@@ -103,8 +103,9 @@ namespace PaymentGatewaySwipe
                 }
 
                 // The flag keeps only one connection attempt in flight. It is cleared by
-                // PostConnectionCompletion, when no supported USB device is found, and on resume;
-                // suspend sets it to block new attempts while the computer sleeps.
+                // PostConnectionCompletion, when no supported USB device is found or no worker is
+                // started, here for a device already present, and on resume; suspend sets it to
+                // block new attempts while the computer sleeps.
                 if (!protectDeviceBootCallFromMultipleThreads && !deviceInitialized)
                 {
                     protectDeviceBootCallFromMultipleThreads = true;
@@ -115,6 +116,7 @@ namespace PaymentGatewaySwipe
                     else
                     {
                         Log.Debug(this.GetType() + " has connected");
+                        protectDeviceBootCallFromMultipleThreads = false;
                     }
                 }
             }
@@ -167,6 +169,10 @@ namespace PaymentGatewaySwipe
                         // disposes them.
                         workerConnectorList.Add(workerConnector);
                         workerConnector.RunWorkerAsync();
+                    }
+                    else
+                    {
+                        protectDeviceBootCallFromMultipleThreads = false;
                     }
                 }
                 else
@@ -265,7 +271,7 @@ namespace PaymentGatewaySwipe
                     }
                 }
 
-                if (tryNumber == 24)
+                if (tryNumber == 24 && !deviceInitialized)
                 {
                     Log.Write(GetType().Name + " init: Connection timed out.");
                     Log.Debug("Connecting to " + this.GetType() + " timed out");

@@ -260,7 +260,8 @@ namespace PaymentGatewaySwipe
                 // Marked complete before the approval is sent, so a card-removed event that
                 // follows is treated as safe.
                 transactionComplete = true;
-                new Thread(() => cylelorComLibrary.sendAuthApproved(currentTransactionId, authCode))
+                string transactionId = currentTransactionId;
+                new Thread(() => cylelorComLibrary.sendAuthApproved(transactionId, authCode))
                     .Start();
             }
         }

@@ -345,13 +345,13 @@ namespace PaymentGatewaySwipe
                 if ( deviceManager.deviceBuffer.ContainsKey( "signature" ) )
                     TransactionInfo.signatureBuffer = deviceManager.deviceBuffer[ "signature" ];
 
-                // Exceptions from the finishing steps are dropped so they do not escape the device
-                // event.
+                // Exceptions from the finishing steps do not escape the device event; the flow
+                // restarts instead.
                 try
                 {
                     OnSignatureReceived();
                 }
-                catch { }
+                catch { RestartTransactionFlow(); }
             } );
         }
 

@@ -158,6 +158,10 @@ namespace PaymentGatewaySwipe
                     {
                         return null;
                     }
+                    finally
+                    {
+                        sk1.Close();
+                    }
                 }
             }
             catch (Exception)
@@ -177,6 +181,7 @@ namespace PaymentGatewaySwipe
                 RegistryKey rk = baseRegistryKey;
                 RegistryKey sk1 = rk.CreateSubKey(subKey);
                 sk1.SetValue(KeyName, Value);
+                sk1.Close();
                 return true;
             }
             catch (Exception)
@@ -376,6 +381,10 @@ namespace PaymentGatewaySwipe
                     catch (Exception)
                     {
                         return null;
+                    }
+                    finally
+                    {
+                        sk1.Close();
                     }
                 }
             }

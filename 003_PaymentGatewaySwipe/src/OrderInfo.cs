@@ -549,7 +549,7 @@ namespace PaymentGatewaySwipe
             {
                 // Many cultures share a region, so identical code and name pairs are added only
                 // once.
-                RegionInfo region = new RegionInfo(info.LCID);
+                RegionInfo region = new RegionInfo(info.Name);
                 var countryVaule = new KeyValuePair<string, string>(region.TwoLetterISORegionName, region.EnglishName);
                 if (!allCountries.Contains(countryVaule))
                 {

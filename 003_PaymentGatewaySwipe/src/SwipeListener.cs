@@ -197,7 +197,8 @@ namespace PaymentGatewaySwipe
             Dispose(true);
         }
         /// <summary>
-        /// The disposing flag is not read, and both paths disconnect the same way.
+        /// The disposing flag is not read, and both paths disconnect and dispose the form the same
+        /// way.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -205,6 +206,7 @@ namespace PaymentGatewaySwipe
             {
                 Disconnect();
             }
+            form.Dispose();
         }
         #endregion
     }

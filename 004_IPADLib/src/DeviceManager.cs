@@ -105,7 +105,7 @@ namespace IPADLib
                     String sDevicePath = GetDevicePath(hInfoSet, ref oInterface);
                     // Search for the USB VID and PID.
                     // If the VID/PID are matched, return the path.
-                    if (sDevicePath.IndexOf(strPath) >= 0) {
+                    if (sDevicePath != null && sDevicePath.IndexOf(strPath) >= 0) {
                         USBDevInfo n = GetDeviceInfo(sDevicePath);
                         if (n != null) { arrPaths.Add(n); }
                     }

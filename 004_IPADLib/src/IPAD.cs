@@ -244,6 +244,7 @@ namespace IPADLib
                                 }
                             }
                             bigbuf.Close();
+                            bigbuf = null;
                             break;
                         }
                         // initialize the biggbuf

@@ -286,11 +286,15 @@ namespace IPADLib
         }
 
         /// <summary>
-        /// Unregistering happens only once; later calls just keep fDisposed set.
+        /// Unregistering, and on Dispose detaching from the window, happens only once; later calls
+        /// just keep fDisposed set.
         /// </summary>
         protected virtual void Dispose(bool aDisposing) {
             if (!fDisposed) {
                 NativeWin32.UnregisterForUsbEvents(fHandle);
+                if (aDisposing) {
+                    Enabled = false;
+                }
             }
             fDisposed = true;
         }
@@ -308,6 +312,8 @@ namespace IPADLib
             // Clearing fDisposed lets a monitor that was disposed be registered again.
             fDisposed = false;
             NativeWin32.RegisterForUsbEvents(fHandle, NativeWin32.HIDGuid);
+            // Detaching first lets a second call move to the new window.
+            Enabled = false;
             Enabled = true;
         }
 

@@ -29,6 +29,11 @@ namespace SwIPe.Tests
 
                 new ConfigureChipDnaDevices("COM7", "Sybeno-Lane-3000-UPP", AccountStatusRequest.AccountStatus.Closed, true).UpdateDeviceConfigurationFile("123456789");
                 Assert.Equal(new[] { "https://tms.cardeasexml.com", "https://live.cardeasexml.com/gw.cex" }, Urls(config));
+
+                //  A file already pointing at the development server keeps the addresses it holds
+                File.WriteAllText(config, File.ReadAllText(config).Replace("https://tms.cardeasexml.com", "https://dev.cardeasexml.com:22443"));
+                new ConfigureChipDnaDevices("COM7", "Sybeno-Lane-3000-UPP", AccountStatusRequest.AccountStatus.Test, false).UpdateDeviceConfigurationFile("123456789");
+                Assert.Equal(new[] { "https://dev.cardeasexml.com:22443", "https://live.cardeasexml.com/gw.cex" }, Urls(config));
             }
             finally
             {

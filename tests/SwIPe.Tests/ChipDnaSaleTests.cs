@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -66,6 +67,31 @@ namespace SwIPe.Tests
                 Assert.True(ChipDnaServerProcess.IsRunning);
                 Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
                 Assert.True(SaleTests.Pump(() => !ChipDnaServerProcess.IsRunning));
+                window.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TerminalPluggedBackWithinTheRemovalDelayKeepsItsServerAndOneThatEndedStopsCleanly()
+        {
+            using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
+            {
+                Terminal window = authenticate.FormSwipe;
+                Assert.True(SaleTests.Pump(() => SaleTests.Lcd(window) == "Enter Amount", TimeSpan.FromSeconds(60)));
+                Process started = (Process)typeof(ChipDnaServerProcess).GetField("chipDnaServerProcess", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
+                SaleTests.Pump(() => false, TimeSpan.FromSeconds(0.8));
+                Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0B00:0084");
+                SaleTests.Pump(() => false, TimeSpan.FromSeconds(3));
+                Assert.False(started.HasExited);
+
+                //  The server ends by itself; stopping it afterwards still succeeds
+                foreach (Process server in Process.GetProcessesByName("SwIPeDeviceServer"))
+                {
+                    server.Kill();
+                }
+                Assert.True(started.WaitForExit(10000));
+                ChipDnaServerProcess.TerminateChipDnaServer();
                 window.Dispose();
             }
         }
@@ -141,6 +167,9 @@ namespace SwIPe.Tests
             Assert.Equal(new[] { TransactionResultCode.CredentialsRejected }, finish("ERRORS", "MerchantVerificationFailed"));
             Assert.True(rejected);
             Assert.False(device.IsAvailable);
+
+            //  A device set up with no terminal type keys no cards
+            Assert.False(new ChipDnaOmniDevice(new ClientHelper("SWIPE", "localhost", 1, "", "key"), new DeviceManager(new Form()), null).IsCardKeyInSupported());
         }
     }
 }

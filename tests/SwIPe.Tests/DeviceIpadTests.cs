@@ -78,6 +78,14 @@ namespace SwIPe.Tests
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
         }
 
+        [Fact]
+        public void PadThatFailsToStartTheKeyedRequestIsDroppedAndReportedAbsent()
+        {
+            pad.Status = 1;
+            ipad.switchCollectionMode(PaymentGatewaySwipe.DeviceManager.CollectionMode.KeyIn);
+            Assert.False(ipad.isPresent);
+        }
+
         private T Handler<T>(string method) where T : class
         {
             return Delegate.CreateDelegate(typeof(T), ipad, typeof(DeviceIpad).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)) as T;
@@ -86,6 +94,7 @@ namespace SwIPe.Tests
         private class AcknowledgingPad : IPAD
         {
             public readonly List<byte[]> Commands = new List<byte[]>();
+            public byte Status;
 
             public void Report(params byte[] report)
             {
@@ -99,7 +108,7 @@ namespace SwIPe.Tests
 
             protected override void GetFeature(ref byte[] data)
             {
-                data = new byte[] { 1, 0, Commands.Last()[0] };
+                data = new byte[] { 1, Status, Commands.Last()[0] };
             }
         }
     }

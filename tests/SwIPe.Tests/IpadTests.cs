@@ -59,6 +59,12 @@ namespace SwIPe.Tests
             HandleAsyncInputReport(new byte[] { 0x29, 0, (byte)'c' });
             Assert.Equal(IPADStatus.OK, signed.OpStatus);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, signed.buffer);
+
+            //  A later stream that fails at its start delivers nothing, not the earlier signature again
+            signed = null;
+            HandleAsyncInputReport(new byte[] { 0x29, 0, 0, 1 });
+            HandleAsyncInputReport(new byte[] { 0x29, 0, (byte)'c' });
+            Assert.Null(signed);
         }
     }
 }

@@ -88,6 +88,29 @@ namespace SwIPe.Tests
         }
 
         [Fact]
+        public void TerminalWhosePortWasNotYetListedConnectsOncePluggedInAgain()
+        {
+            DeviceSybenoIpp320 device = new DeviceSybenoIpp320 { deviceManager = new DeviceManager(new Form()) };
+            bool connected = false;
+            device.deviceManager.SybenoConnectionCompleted += (s, e) => connected = e.IsConnected;
+            //  As for a merchant whose gateway takes chip cards, so the terminal keeps its chip reader on
+            typeof(DeviceSybenoIpp320).GetField("emvSupported", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1);
+            DeviceSybeno.IsDeviceDetectionEnabled = true;
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0B00:0060=COM4");
+            Assert.True(device.IsDeviceConnected());
+            Assert.True(device.IsDeviceConnected());
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "");
+            Assert.False(device.IsDeviceConnected());
+
+            Registry.CurrentUser.CreateSubKey(Options.PathToComPorts).SetValue(DeviceSybeno.DeviceNameInRegistryWithSybenoDrivers, "COM4");
+            Environment.SetEnvironmentVariable("SWIPE_STANDIN_DEVICES", "0B00:0060=COM4");
+            Assert.True(device.IsDeviceConnected());
+            Assert.True(SaleTests.Pump(() => connected, TimeSpan.FromSeconds(30)));
+            device.disconnect();
+            DeviceSybenoIpp320.ResetEmvSupportCache();
+        }
+
+        [Fact]
         public void Isc250ReportsAChipSaleOnlyOnceBothHostAndChipApprovedInEitherOrder()
         {
             foreach (bool hostFirst in new[] { true, false })

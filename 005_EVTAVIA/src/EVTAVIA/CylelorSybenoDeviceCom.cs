@@ -290,8 +290,7 @@ namespace EVTAVIA
         }
         /// <summary>
         /// Walks subcategories from 1 upward, rewriting position 20 of each value, and stops at the
-        /// first value shorter than 20 characters; a value of exactly 20 characters makes the
-        /// Substring(21) call throw.
+        /// first value with no position 20 (20 characters or fewer).
         /// </summary>
         private void setPinBypass(Boolean setOn)
         {
@@ -314,7 +313,7 @@ namespace EVTAVIA
                 this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P261_Subcategory, subCat.ToString(), false);
                 this.mySybenoRBAWrapper.ProcessMessage(MESSAGE_ID.M61, SybenoRBASDKWrapper.DefaultTimeout);
                 fieldVal = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P265_Data_Configuration_Param);
-                if (fieldVal.Length < 20)
+                if (fieldVal.Length <= 20)
                 {
                     return;
                 }

@@ -184,7 +184,7 @@ namespace EVTAVIA
                 // comPortInUse holds the last port opened successfully. Config checks are skipped
                 // on this internal reopen, so a device that fails isDeviceCompatible still comes
                 // back online.
-                openTerm(comPortInUse, false);
+                openTerm(comPortInUse, true);
             }
         }
         /// <summary>
