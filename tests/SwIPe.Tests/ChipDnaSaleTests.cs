@@ -72,7 +72,7 @@ namespace SwIPe.Tests
         }
 
         [Fact]
-        public void TerminalPluggedBackWithinTheRemovalDelayKeepsItsServerAndOneThatEndedStopsCleanly()
+        public void ServerOutlivesAQuickReplugAndOnceItHasEndedItStopsCleanlyAndASaleThatCannotStartIsGivenUp()
         {
             using (Authenticate authenticate = SignInTests.SignedIn("merchant"))
             {
@@ -92,6 +92,9 @@ namespace SwIPe.Tests
                 }
                 Assert.True(started.WaitForExit(10000));
                 ChipDnaServerProcess.TerminateChipDnaServer();
+                //  The sale goes unanswered (a minute) and the Terminal leaves "Processing....."
+                SaleTests.Charge(window, "3", orderInfo => { });
+                Assert.NotEqual("Processing.....", SaleTests.Lcd(window));
                 window.Dispose();
             }
         }
