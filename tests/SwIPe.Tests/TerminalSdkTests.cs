@@ -82,6 +82,8 @@ namespace SwIPe.Tests
             });
             Assert.True(SpinWait.SpinUntil(() => read != null, TimeSpan.FromSeconds(20)));
             Assert.Equal("4111111111111111 301231 JOHN DOE", read);
+            //  The library clears the SDK's parameters once it has reported the read; the amount comes after
+            Thread.Sleep(500);
             terminal.setAmount("1250");
             Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
             Assert.Contains("9F02:000000001250;", requestTags);
@@ -94,6 +96,7 @@ namespace SwIPe.Tests
             approvedByChip = false;
             File.WriteAllText(card, Card.Replace("DOE/JOHN", "ROE/JANE") + "entry=chip\n");
             Assert.True(SpinWait.SpinUntil(() => read != null, TimeSpan.FromSeconds(20)));
+            Thread.Sleep(500);
             terminal.setAmount("1250");
             Assert.True(SpinWait.SpinUntil(() => requestTags != null, TimeSpan.FromSeconds(20)));
             terminal.sendEMVAuthResponse(new Dictionary<string, string> { { "91", "00000000000000003030" } }, CylelorSybenoDeviceCom.Approved, "10000002");
