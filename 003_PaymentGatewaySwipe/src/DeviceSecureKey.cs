@@ -29,6 +29,7 @@ namespace PaymentGatewaySwipe
                 isEncrypted = true;
                 return true;
             }
+
             if (USBHID.DeviceEnabled)
             {
                 disconnect();
