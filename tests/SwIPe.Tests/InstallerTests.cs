@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.IO;
-using System.Linq;
-using System.Windows.Forms;
 using AlnoVia;
 using Xunit;
 
@@ -42,14 +40,13 @@ namespace SwIPe.Tests
             Assert.Equal(new[] { "/S /PORT=" + ComPortNumber + " /leave_usbser", "/S /U" }, runs);
             Assert.Equal(target, InstallationDirectory);
 
-            //  With no driver setup in the folder, install fails for the drivers and uninstall carries on
+            // With no driver setup in the folder, install fails for the drivers and uninstall carries on
             File.Delete(Path.Combine(target, SybenoDriverFileName));
-            Timer dismiss = new Timer { Interval = 100 };
-            dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
-            dismiss.Start();
-            Assert.Equal("Error: Unable to install Sybeno USB Drivers.", Assert.Throws<InstallException>(() => OnAfterInstall(new Hashtable())).Message);
-            OnAfterUninstall(new Hashtable());
-            dismiss.Dispose();
+            SaleTests.ClosingMessageBoxes(() =>
+            {
+                Assert.Equal("Error: Unable to install Sybeno USB Drivers.", Assert.Throws<InstallException>(() => OnAfterInstall(new Hashtable())).Message);
+                OnAfterUninstall(new Hashtable());
+            });
             Directory.Delete(target, true);
         }
     }

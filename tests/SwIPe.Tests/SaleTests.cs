@@ -115,11 +115,7 @@ namespace SwIPe.Tests
                     //  A tax amount the check refuses keeps the window open for the correction
                     TextBox tax = StartTests.Field<TextBox>(orderInfo, "textBoxTaxAmount");
                     tax.Text = "1,25";
-                    System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 100 };
-                    dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
-                    dismiss.Start();
-                    StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick();
-                    dismiss.Dispose();
+                    ClosingMessageBoxes(() => StartTests.Field<Button>(orderInfo, "buttonOK").PerformClick());
                     Assert.Contains(orderInfo, Application.OpenForms.Cast<Form>());
                     tax.Text = "1.25";
                 });
@@ -166,6 +162,16 @@ namespace SwIPe.Tests
             confirm.Start();
             action();
             confirm.Dispose();
+        }
+
+        //  Runs the action, closing each message box it shows
+        internal static void ClosingMessageBoxes(Action action)
+        {
+            System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 100 };
+            dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+            dismiss.Start();
+            action();
+            dismiss.Dispose();
         }
 
         internal static string Lcd(Terminal terminal)
