@@ -715,8 +715,8 @@ namespace PaymentGatewaySwipe
                             //split the comma to select the first value.
                             if (inputString.Contains(","))
                             {
-                                string[] squareArray = inputString.Split(',');
-                                inputString = squareArray[0].Trim();
+                                string[] gatewayUrls = inputString.Split(',');
+                                inputString = gatewayUrls[0].Trim();
                             }
                             GatewayInfo.gatewayUrl = inputString;
                             break;

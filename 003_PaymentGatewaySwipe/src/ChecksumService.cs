@@ -35,9 +35,7 @@ namespace PaymentGatewaySwipe
                 var arrayBytes = sha256.ComputeHash(stream);
                 // BitConverter gives "AB-CD-..."; dropping dashes and lowering case yields
                 // "abcd...".
-                var hash = BitConverter.ToString(arrayBytes).Replace("-", String.Empty).ToLower();
-
-                return hash;
+                return BitConverter.ToString(arrayBytes).Replace("-", String.Empty).ToLower();
             }
         }
     }

@@ -14,12 +14,7 @@ namespace PaymentGatewaySwipe
 
         public static string GetPathToChipDnaFile( string fileName )
         {
-            string correctFileLocation = "";
-
-            string[] fileParameters = { GetUserDirectory(), fileName };
-            correctFileLocation = Path.Combine( fileParameters );
-
-            return correctFileLocation;
+            return Path.Combine( GetUserDirectory(), fileName );
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace PaymentGatewaySwipe
         {
             get
             { 
-                Process runningChipDnaProcess = GetRunningChipDnaProcess();
-                return ( runningChipDnaProcess != null );
+                return ( GetRunningChipDnaProcess() != null );
             }
         }
 
@@ -64,8 +63,8 @@ namespace PaymentGatewaySwipe
 
         public static string GetChipDnaServerVersion() 
         {
-            string chipDnaServerDirectory = ChipDnaDirectory.GetPathToChipDnaFile( chipDnaServerFileName );
-            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo( chipDnaServerDirectory );
+            string chipDnaServerPath = ChipDnaDirectory.GetPathToChipDnaFile( chipDnaServerFileName );
+            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo( chipDnaServerPath );
 
             // Can be null if the executable has no version resource.
             return fileVersionInfo.ProductVersion;

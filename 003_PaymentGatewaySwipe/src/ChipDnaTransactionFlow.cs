@@ -235,9 +235,8 @@ namespace PaymentGatewaySwipe
                         using ( MemoryStream mss = new MemoryStream() )
                         {
                             resizedImage.Save( mss, ImageFormat.Png );
-                            byte[] bitmaptBytes = mss.ToArray();
-                            string bitmapString = Convert.ToBase64String( bitmaptBytes );
-                            return bitmapString;
+                            byte[] bitmapBytes = mss.ToArray();
+                            return Convert.ToBase64String( bitmapBytes );
                         }
                     }
                 }

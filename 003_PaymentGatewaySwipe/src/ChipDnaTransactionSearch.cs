@@ -14,15 +14,15 @@ namespace PaymentGatewaySwipe
         public string GetTransactionIdFromCardEaseGuid(string guid, DateTime startTime, DateTime endTime)
         {
             // Both bounds are sent in UTC as 14 digits, year to second, with no separators.
-            string time1 = startTime.ToUniversalTime().ToString("yyyyMMddHHmmss");
-            string time2 = endTime.ToUniversalTime().ToString("yyyyMMddHHmmss");
+            string startDate = startTime.ToUniversalTime().ToString("yyyyMMddHHmmss");
+            string endDate = endTime.ToUniversalTime().ToString("yyyyMMddHHmmss");
             string gwRequest =
                     "swipe_token=true" +
                     "&username=" + HttpUtility.UrlEncode(TerminalInfo.username) +
                     "&password=" + HttpUtility.UrlEncode(TerminalInfo.password) +
                     "&report_type=transaction" +
-                    "&start_date=" + HttpUtility.UrlEncode(time1) +
-                    "&end_date=" + HttpUtility.UrlEncode(time2);
+                    "&start_date=" + HttpUtility.UrlEncode(startDate) +
+                    "&end_date=" + HttpUtility.UrlEncode(endDate);
             try
             {
                 string gwResponse = GatewayPost.PostData("https://" + GatewayInfo.gatewayUrl + "/api/query.php", gwRequest);

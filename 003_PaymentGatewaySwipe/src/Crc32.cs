@@ -86,7 +86,7 @@ namespace PaymentGatewaySwipe
         /// <summary>
         /// Serves as both the starting register value and the final XOR mask.
         /// </summary>
-        static readonly ulong poly = 0xFFFFFFFF;
+        static readonly ulong allOnes = 0xFFFFFFFF;
 
         public void crc32()
         {
@@ -107,7 +107,7 @@ namespace PaymentGatewaySwipe
         /// </summary>
         public long CRC(Stream st, long beginPosition, long length)
         {
-            ulong CRC = poly;
+            ulong CRC = allOnes;
             long origpos = st.Position;
             long end = beginPosition + length;
 
@@ -134,7 +134,7 @@ namespace PaymentGatewaySwipe
             // Restores the caller's position, so taking a checksum leaves the stream where it was.
             st.Position = origpos;
             // The value fits in 32 bits, so this conversion cannot overflow.
-            return Convert.ToInt64(CRC ^ poly);
+            return Convert.ToInt64(CRC ^ allOnes);
         }
 
         public long CRC(string text)
@@ -148,13 +148,13 @@ namespace PaymentGatewaySwipe
         /// </summary>
         public long CRC(byte[] by)
         {
-            ulong CRC = poly;
+            ulong CRC = allOnes;
             long bylength = by.Length;
             for (long i = 0; i < bylength; i++)
             {
                 CRC = (CRC >> 8) ^ crcLookup[(CRC & 255) ^ by[i]];
             }
-            return Convert.ToInt64(CRC ^ poly);
+            return Convert.ToInt64(CRC ^ allOnes);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace PaymentGatewaySwipe
         /// </summary>
         public void StartByteCRC()
         {
-            m_CRC = poly;
+            m_CRC = allOnes;
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace PaymentGatewaySwipe
         /// </summary>
         public long EndByteCRC()
         {
-            return Convert.ToInt64(m_CRC ^ poly);
+            return Convert.ToInt64(m_CRC ^ allOnes);
         }
 
         public void AddByteCRC(byte b)

@@ -247,10 +247,10 @@ namespace PaymentGatewaySwipe
             iPadDevice.CancelOperation();
             iPadDevice.SendAmount(AmountType.AmountTotal, Amount);
             iPadDevice.ConfirmAmount(Convert.ToByte("0", 10), Buzzer.None);
-            PinPadDlgBox objTmpPinPadDlgBox = new PinPadDlgBox();
+            PinPadDlgBox pinPadDlgBox = new PinPadDlgBox();
             // ShowDialog blocks until the dialog closes. iPadDevice_GetKeyCompleteEvent closes it
             // when a key arrives.
-            objTmpPinPadDlgBox.ShowDialog();
+            pinPadDlgBox.ShowDialog();
         }
 
         private void iPadDevice_GetKeyCompleteEvent(object sender, GetKeyCompleteEventArgs e)

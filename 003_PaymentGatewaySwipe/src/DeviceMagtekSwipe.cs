@@ -131,7 +131,7 @@ namespace PaymentGatewaySwipe
                 return;
             }
 
-            short Statustrack;
+            short trackNumber;
             // A non-empty MagnePrint string selects the encrypted key set. Otherwise the plain
             // track keys are used.
             if (USBHID.MagnePrintDataHexString() != null && USBHID.MagnePrintDataHexString() != "")
@@ -143,21 +143,21 @@ namespace PaymentGatewaySwipe
                 deviceManager.deviceBuffer.Add("magnesafe_ksn", USBHID.DUKPTKSN);
                 // GetTrack takes the track number by ref, so the variable is set again before each
                 // call.
-                Statustrack = 1;
-                deviceManager.deviceBuffer.Add("magnesafe_track_1", USBHID.GetTrack(ref Statustrack));
-                Statustrack = 2;
-                deviceManager.deviceBuffer.Add("magnesafe_track_2", USBHID.GetTrack(ref Statustrack));
-                Statustrack = 3;
-                deviceManager.deviceBuffer.Add("magnesafe_track_3", USBHID.GetTrack(ref Statustrack));
+                trackNumber = 1;
+                deviceManager.deviceBuffer.Add("magnesafe_track_1", USBHID.GetTrack(ref trackNumber));
+                trackNumber = 2;
+                deviceManager.deviceBuffer.Add("magnesafe_track_2", USBHID.GetTrack(ref trackNumber));
+                trackNumber = 3;
+                deviceManager.deviceBuffer.Add("magnesafe_track_3", USBHID.GetTrack(ref trackNumber));
             }
             else
             {
-                Statustrack = 1;
-                deviceManager.deviceBuffer.Add("track_1", USBHID.GetTrack(ref Statustrack));
-                Statustrack = 2;
-                deviceManager.deviceBuffer.Add("track_2", USBHID.GetTrack(ref Statustrack));
-                Statustrack = 3;
-                deviceManager.deviceBuffer.Add("track_3", USBHID.GetTrack(ref Statustrack));
+                trackNumber = 1;
+                deviceManager.deviceBuffer.Add("track_1", USBHID.GetTrack(ref trackNumber));
+                trackNumber = 2;
+                deviceManager.deviceBuffer.Add("track_2", USBHID.GetTrack(ref trackNumber));
+                trackNumber = 3;
+                deviceManager.deviceBuffer.Add("track_3", USBHID.GetTrack(ref trackNumber));
             }
 
             // The control's buffer is cleared before listeners are notified, so the next swipe

@@ -488,9 +488,9 @@ namespace PaymentGatewaySwipe
                     };
                     // The timer runs once: the first tick stops it, and then the server and Omni
                     // device are torn down. A ChipDNA terminal plugged in meanwhile stops it first.
-                    removalDelayTimer.Tick += (EventHandler)((closureSender, closureEventArgs) =>
+                    removalDelayTimer.Tick += (timer, tickArgs) =>
                         {
-                            ((Timer)closureSender).Stop();
+                            ((Timer)timer).Stop();
 
                             // We can't expect not to have removed the device while CD might
                             // still be talking to it, so just throw everything away.
@@ -498,7 +498,7 @@ namespace PaymentGatewaySwipe
 
                             // Force the Omni object to take note
                             this.chipDnaOmniDevice?.disconnect();
-                        });
+                        };
                     removalDelayTimer.Start();
                 }
                 else

@@ -177,7 +177,7 @@ namespace PaymentGatewaySwipe
             {
                 byte[] inFeatureReportBuffer = null;
                 byte[] outFeatureReportBuffer = null;
-                inFeatureReportBuffer = new byte[(int)HID.Capabilities.FeatureReportByteLength];
+                inFeatureReportBuffer = new byte[HID.Capabilities.FeatureReportByteLength];
                 inFeatureReportBuffer[0] = 0x00;
                 inFeatureReportBuffer[1] = 0x02;
                 inFeatureReportBuffer[2] = 0x53;
@@ -191,7 +191,7 @@ namespace PaymentGatewaySwipe
 
                 if (HID.Capabilities.FeatureReportByteLength > 0)
                 {
-                    outFeatureReportBuffer = new byte[(int)HID.Capabilities.FeatureReportByteLength];
+                    outFeatureReportBuffer = new byte[HID.Capabilities.FeatureReportByteLength];
                 }
                 Byte[] featureReportResult = new Byte[1000];
                 for (int fr = 0; fr < 1000; fr++)
@@ -206,17 +206,17 @@ namespace PaymentGatewaySwipe
                 // window of the 1000-byte result.
                 for (int attempt = 0; attempt < 100; attempt++)
                 {
-                    for (int attemptCrear = 0; attemptCrear < 9; attemptCrear++)
+                    for (int byteIndex = 0; byteIndex < 9; byteIndex++)
                     {
-                        outFeatureReportBuffer[attemptCrear] = 0x00;
+                        outFeatureReportBuffer[byteIndex] = 0x00;
                     }
 
                     success = HID.GetFeatureReport(hidHandle, ref outFeatureReportBuffer);
                     if (success)
                     {
-                        for (int attemptsInner = 0; attemptsInner < HID.Capabilities.FeatureReportByteLength; attemptsInner++)
+                        for (int byteIndex = 0; byteIndex < HID.Capabilities.FeatureReportByteLength; byteIndex++)
                         {
-                            if (outFeatureReportBuffer[attemptsInner] != 0x00)
+                            if (outFeatureReportBuffer[byteIndex] != 0x00)
                             {
                                 featureReportRead = true;
                             }

@@ -317,14 +317,14 @@ namespace PaymentGatewaySwipe
             }
         }
 
-        private const string terminalConfigfFileName = "PGCFG003.TGZ";
+        private const string terminalConfigFileName = "PGCFG003.TGZ";
         void updateTerminalConfiguration()
         {
             try
             {
                 // CodeBase is a file URI; Uri.LocalPath turns it into a filesystem path for PutFile.
                 string currentExecutableDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-                string terminalConfigFilePath = Path.Combine(currentExecutableDirectory, terminalConfigfFileName);
+                string terminalConfigFilePath = Path.Combine(currentExecutableDirectory, terminalConfigFileName);
                 cylelorComLibrary.putFile(terminalConfigFilePath);
                 // by doing this we forces a full deviceInitialize routine
                 protectDeviceBootCallFromMultipleThreads = false;

@@ -19,7 +19,7 @@ namespace PaymentGatewaySwipe
         protected string gwTransactionId = "";
 
         public const byte Approved = 1;
-        public const byte Delcined = 2;
+        public const byte Declined = 2;
         public const byte Error = 3;
 
         /// <summary>

@@ -345,14 +345,14 @@ namespace PaymentGatewaySwipe
 
                 if ((CheckState)Enum.Parse(typeof(CheckState), Options.ReadKey("check_mdf")) == CheckState.Checked)
                 {
-                    string addSmoothly = "";
+                    string merchantFieldParameters = "";
                     for (int i = 0; i < TerminalInfo.merchantDefinedFields.Count(); i++)
                     {
-                        string findMe = "merchant_defined_field_" + TerminalInfo.merchantDefinedFields[i].ID;
+                        string merchantFieldName = "merchant_defined_field_" + TerminalInfo.merchantDefinedFields[i].ID;
                         // Relies on Load having created one control per merchant field under this
                         // exact name. The field list and the check_mdf setting must not change
                         // while the dialog is open, or the [0] lookup finds nothing.
-                        Control newControl = this.Controls.Find(findMe, true)[0];
+                        Control newControl = this.Controls.Find(merchantFieldName, true)[0];
                         if (newControl is CheckBox)
                         {
                             // A checkbox always contributes "on" or "off". A dropdown contributes
@@ -360,23 +360,23 @@ namespace PaymentGatewaySwipe
                             string newValue = "off";
                             if (((CheckBox)newControl).Checked)
                                 newValue = "on";
-                            addSmoothly += "&" + findMe + "=" + newValue;
+                            merchantFieldParameters += "&" + merchantFieldName + "=" + newValue;
                             // Dictionary.Add throws on a repeated key, so merchant field IDs must
                             // be unique.
-                            orderInformationDictionary.Add(findMe, newValue);
+                            orderInformationDictionary.Add(merchantFieldName, newValue);
                         }
                         else if (newControl is ComboBox)
                         {
                             if (newControl.Text.Trim() != "")
                             {
-                                addSmoothly += "&" + findMe + "=" + System.Web.HttpUtility.UrlEncode(newControl.Text);
-                                orderInformationDictionary.Add(findMe, newControl.Text);
+                                merchantFieldParameters += "&" + merchantFieldName + "=" + System.Web.HttpUtility.UrlEncode(newControl.Text);
+                                orderInformationDictionary.Add(merchantFieldName, newControl.Text);
                             }
                         }
                         else
                         {
-                            addSmoothly += "&" + findMe + "=" + System.Web.HttpUtility.UrlEncode(newControl.Text);
-                            orderInformationDictionary.Add(findMe, newControl.Text);
+                            merchantFieldParameters += "&" + merchantFieldName + "=" + System.Web.HttpUtility.UrlEncode(newControl.Text);
+                            orderInformationDictionary.Add(merchantFieldName, newControl.Text);
                         }
                     }
 
@@ -384,7 +384,7 @@ namespace PaymentGatewaySwipe
                     // string.
                     if (currentSdkVersion != SdkVersion.ChipDna)
                     {
-                        orderInformation += addSmoothly;
+                        orderInformation += merchantFieldParameters;
                     }
                 }
                 // Marks that the dialog was closed by OK rather than by Cancel or the window's
@@ -550,10 +550,10 @@ namespace PaymentGatewaySwipe
                 // Many cultures share a region, so identical code and name pairs are added only
                 // once.
                 RegionInfo region = new RegionInfo(info.Name);
-                var countryVaule = new KeyValuePair<string, string>(region.TwoLetterISORegionName, region.EnglishName);
-                if (!allCountries.Contains(countryVaule))
+                var countryValue = new KeyValuePair<string, string>(region.TwoLetterISORegionName, region.EnglishName);
+                if (!allCountries.Contains(countryValue))
                 {
-                    allCountries.Add(countryVaule);
+                    allCountries.Add(countryValue);
                 }
             }
 
