@@ -20,7 +20,7 @@ else
     csharp -e "$serial_ports.DeleteValue(@\"\\Device\\Sybeno_cdc_acm_AcmSerial0\", false);"
 fi
 export MONO_IOMAP=all SWIPE_STANDIN_GATEWAY="localhost:$port"
-cd 003_PaymentGatewaySwipe/bin/Debug/net48
+cd PaymentGatewaySwipe/bin/Debug/net48
 if [ -n "${DISPLAY:-}" ]; then
     mono PaymentGatewaySwipe.exe
 else
