@@ -33,7 +33,7 @@ namespace EVTAVIA
 
         public const byte NotOnline = 0;
         public const byte Approved = 1;
-        public const byte Delcined = 2;
+        public const byte Declined = 2;
         public const byte Error = 3;
 
         protected int comState;
@@ -296,7 +296,7 @@ namespace EVTAVIA
         {
             byte subCat = 0x01;
             string fieldVal;
-            string temp2;
+            string updatedFieldVal;
 
             string newField;
             if (setOn)
@@ -319,10 +319,10 @@ namespace EVTAVIA
                 }
                 // Replaces only the character at index 20, e.g. 25 characters in, 25 out with
                 // index 20 set to "1" or "0".
-                temp2 = fieldVal.Substring(0, 20) + newField + fieldVal.Substring(21);
+                updatedFieldVal = fieldVal.Substring(0, 20) + newField + fieldVal.Substring(21);
                 this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P256_Data_Category, "21", false);
                 this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P257_Subcategory, subCat.ToString(), false);
-                this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P258_Data_Config_Param, temp2, false);
+                this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P258_Data_Config_Param, updatedFieldVal, false);
                 this.mySybenoRBAWrapper.ProcessMessage(MESSAGE_ID.M60, SybenoRBASDKWrapper.DefaultTimeout);
                 subCat++;
             }
@@ -548,8 +548,7 @@ namespace EVTAVIA
             if( comState >= 1)
             {
                 this.mySybenoRBAWrapper.ProcessMessage(MESSAGE_ID.M7, SybenoRBASDKWrapper.DefaultTimeout);
-                int rbaVer = Int32.Parse(this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P22_RBA_Version));
-                return rbaVer;
+                return Int32.Parse(this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P22_RBA_Version));
             }
             else
             {
@@ -610,9 +609,7 @@ namespace EVTAVIA
         {
             if (comState == 4)
             {
-                string appId = "";
-                appId = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P4_Terminal_Application_ID);
-                return appId;
+                return this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P4_Terminal_Application_ID);
             }
             throw new Exception("Terminal not online");
         }
@@ -620,9 +617,7 @@ namespace EVTAVIA
         {
             if (comState == 4)
             {
-                string paramId = "";
-                paramId = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P5_Terminal_Parameter_ID);
-                return paramId;
+                return this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P5_Terminal_Parameter_ID);
             }
             throw new Exception("Terminal not online");
         }
@@ -631,9 +626,7 @@ namespace EVTAVIA
         {
             if (comState == 4)
             {
-                string appVersion = "";
-                appVersion = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P22_RBA_Version);
-                return appVersion;
+                return this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P22_RBA_Version);
             }
             throw new Exception("Terminal not online");
         }
@@ -744,7 +737,7 @@ namespace EVTAVIA
             }
         }
 
-        public void doRemiainingPrepTestTransaction()
+        public void doRemainingPrepTestTransaction()
         {
             if (comState == 4)
             {
@@ -1255,11 +1248,10 @@ namespace EVTAVIA
         string[] getNameFromMaskedTrack1(string maskedTrack1)
         {
             char[] delimiterChars = { '^' };
-            char[] delimiterChars1 = { '\\' };
+            char[] nameDelimiterChars = { '\\' };
             string[] words = maskedTrack1.Split(delimiterChars);
             // The name is the second '^' field of track 1; without a '^' this throws.
-            string[] names = words[1].Split(delimiterChars1);
-            return names;
+            return words[1].Split(nameDelimiterChars);
         }
 
         public void sendAuthApproved(string transactionId, string authCode)
@@ -1452,8 +1444,8 @@ namespace EVTAVIA
                 case MESSAGE_ID.M24:
                     string p24_1 = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P155_Exit_type);
                     pinpadLogger("P24_RES_EXIT_TYPE: " + p24_1);
-                   string p149temp = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P149_Form_Name);
-                    pinpadLogger(" FORM NAME : " +p149temp);
+                   string formName = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P149_Form_Name);
+                    pinpadLogger(" FORM NAME : " +formName);
 
                     pinpadLogger("P24_RES_BUTTON_STATE: " + this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P158_Button_State));
                     string keyID = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P156_Key_id);
@@ -1468,7 +1460,7 @@ namespace EVTAVIA
                     }
                     this.mySybenoRBAWrapper.SetParam(PARAMETER_ID.P89_Ignore_EOT_ENQ_when_disconnecting, "0", false);
                     this.mySybenoRBAWrapper.ProcessMessage(MESSAGE_ID.M15, SybenoRBASDKWrapper.DefaultTimeout);
-                    this.doRemiainingPrepTestTransaction();
+                    this.doRemainingPrepTestTransaction();
                     break;
                 case MESSAGE_ID.M25:
                     string p25_1 = this.mySybenoRBAWrapper.GetParam(PARAMETER_ID.P163_Signature_on_accept);
@@ -1599,7 +1591,7 @@ namespace EVTAVIA
                     this.emvCardRead(track2, tag5f24, tag5f20, tag9f1f);
                     // Re-sends card type and amount so the terminal moves on once a card is read,
                     // only when an amount was already set.
-                    this.doRemiainingPrepTestTransaction();
+                    this.doRemainingPrepTestTransaction();
 
                     // Clears SDK parameters so tags from this message do not leak into the next
                     // one.
@@ -1649,8 +1641,8 @@ namespace EVTAVIA
                             int outerTagType = (tagValueInt & 0xFF00) >> 8;
                             if ((outerTagType & 0x1F ) !=  0x1F)
                             {
-                                var temp = (outerTagType & 0x1F);
-                                pinpadLogger(" non EMV tag " + tagValueInt.ToString("X2") + "first Byte " + outerTagType.ToString("X2") + " temp int " + temp.ToString("X2"));
+                                var lowBits = (outerTagType & 0x1F);
+                                pinpadLogger(" non EMV tag " + tagValueInt.ToString("X2") + "first Byte " + outerTagType.ToString("X2") + " temp int " + lowBits.ToString("X2"));
                                 continue;
                             }
                         }
@@ -1835,8 +1827,8 @@ namespace EVTAVIA
                             int outerTagType = (tagValueInt & 0xFF00) >> 8;
                             if ((outerTagType & 0x1F) != 0x1F)
                             {
-                                var temp = (outerTagType & 0x1F);
-                                pinpadLogger(" non EMV tag " + tagValueInt.ToString("X2") + "first Byte " + outerTagType.ToString("X2") + " temp int " + temp.ToString("X2"));
+                                var lowBits = (outerTagType & 0x1F);
+                                pinpadLogger(" non EMV tag " + tagValueInt.ToString("X2") + "first Byte " + outerTagType.ToString("X2") + " temp int " + lowBits.ToString("X2"));
                                 continue;
                             }
                         }

@@ -49,7 +49,7 @@ namespace EVTAVIA
         /// <summary>
         /// Var to let the MX925 object complete the transaction if the EMV flow completed to close
         /// </summary>
-        protected bool currentTransSuccessfull;
+        protected bool currentTransSuccessful;
         /// <summary>
         /// PinPad logging handler. This can be used to logging sent and receiving ack/Nak on the serial port
         /// </summary>
@@ -367,16 +367,16 @@ namespace EVTAVIA
             Dictionary<string,string> EMVAuthResponseDict = new Dictionary<string, string>();
             if (emvAuthResponsedata != null && emvAuthResponsedata.Length > 0)
             {
-                char[] splitter = { ';' };
-                char[] splitter2 = { ':' };
+                char[] pairSeparator = { ';' };
+                char[] tagValueSeparator = { ':' };
                 // The input is "tag:value" pairs separated by ';'. For example, "8A:3030;91:AB"
                 // gives {8A:3030, 91:AB}. Blank segments are skipped.
-                foreach (string emvData in emvAuthResponsedata.Split(splitter))
+                foreach (string emvData in emvAuthResponsedata.Split(pairSeparator))
                 {
                     // A segment with no ':' throws IndexOutOfRangeException. A tag that appears
                     // twice throws ArgumentException from Add. Text after a second ':' is dropped.
                     if (emvData.Trim().Length > 0)
-                        EMVAuthResponseDict.Add(emvData.Split(splitter2)[0], emvData.Split(splitter2)[1]);
+                        EMVAuthResponseDict.Add(emvData.Split(tagValueSeparator)[0], emvData.Split(tagValueSeparator)[1]);
                 }
             }
             return EMVAuthResponseDict;
