@@ -1,6 +1,6 @@
 // Stand-in for the terminal vendor's RBA_SDK (the .NET API of the Sybeno iPP320 / iSC250 terminal
-// firmware; not served by NuGet). Only the members 005_EVTAVIA calls. Message and parameter names
-// are those 005_EVTAVIA uses. It plays a terminal listed in SWIPE_STANDIN_DEVICES with its serial
+// firmware; not served by NuGet). Only the members EVTAVIA calls. Message and parameter names
+// are those EVTAVIA uses. It plays a terminal listed in SWIPE_STANDIN_DEVICES with its serial
 // port (e.g. 0B00:0060=COM5): Connect succeeds on that port; the terminal keeps the parameters and
 // tags it is sent, its configuration table (M60 writes, M61 reads), its profile's custom variables
 // (M29) and its firmware version (M7). Its factory profile is an old gateway profile (version 1); a
