@@ -16,7 +16,7 @@ namespace IPADLib
         #region Enums
         // enumerated list of possible return cmds. 
         // The return cmd encodes the device state when the message was generated.
-        protected enum frep : byte {
+        protected enum Command : byte {
             msgack = 0x01,
             endsession = 0x02,
             startmsr = 0x03,
@@ -93,8 +93,7 @@ namespace IPADLib
             try {
                 base.Connect(path);
             } catch {
-                Exception ex = new Exception("Could not find IPAD.");
-                throw ex;
+                throw new Exception("Could not find IPAD.");
             }
         }
         /// <summary>
@@ -124,7 +123,7 @@ namespace IPADLib
                     // request and comes back as report 0x23.
                     if (sts == 0) { // request card data
                         byte[] buf = new byte[2];
-                        buf[0] = (byte)IPAD.frep.getmsrdata;
+                        buf[0] = (byte)IPAD.Command.getmsrdata;
                         SendCommand(buf);
                     } else {
                         if (CardRequestCompleteEvent != null) {
@@ -160,10 +159,10 @@ namespace IPADLib
                     //      - the key the was pressed, and
                     //      - 'data[2]' will contains the alpha ascii char associated with that key.
                     {
-                        byte code2 = data[1];
-                        byte code3 = data[2];
+                        byte status = data[1];
+                        byte key = data[2];
                         if (GetKeyCompleteEvent != null) {
-                            GetKeyCompleteEventArgs i = new GetKeyCompleteEventArgs(code2, code3);
+                            GetKeyCompleteEventArgs i = new GetKeyCompleteEventArgs(status, key);
                             GetKeyCompleteEvent(this, i);
                         }
                     }
@@ -177,9 +176,9 @@ namespace IPADLib
                     // is to be expected as no valid events for this command will cause
                     // and exit, pressing the 'ENTERKEY'.
                     {
-                        byte code2 = data[1];
+                        byte status = data[1];
                         if (DisplayCompleteEvent != null) {
-                            DisplayCompleteEventArgs i = new DisplayCompleteEventArgs(code2);
+                            DisplayCompleteEventArgs i = new DisplayCompleteEventArgs(status);
                             DisplayCompleteEvent(this, i);
                         }
                     }
@@ -187,22 +186,22 @@ namespace IPADLib
 
                 case 0x28:
                         // Response to startsig command, 
-                        byte sts2 = data[1];
+                        byte sigStatus = data[1];
                         // Little-endian length, e.g. data[3]=0x10 and data[4]=0x02 give 0x0210 =
                         // 528 bytes.
                         int bufsize = data[3] + (data[4] << 8);
 
                         // signature data available?
-                        if (bufsize != 0 && (sts2 == 0 || sts2 == 2))
+                        if (bufsize != 0 && (sigStatus == 0 || sigStatus == 2))
                         {
                             byte[] buf = new byte[2];
-                            buf[0] = (byte)IPAD.frep.getsigdata; // get signature data  COMMAND 
+                            buf[0] = (byte)IPAD.Command.getsigdata; // get signature data  COMMAND 
                             SendCommand(buf);
                         }
                         else
                         if (SignatureCaptureCompleteEvent != null)
                         {
-                            SignatureCaptureCompleteEventArgs i = new SignatureCaptureCompleteEventArgs(sts2,new byte[0]);
+                            SignatureCaptureCompleteEventArgs i = new SignatureCaptureCompleteEventArgs(sigStatus,new byte[0]);
                             SignatureCaptureCompleteEvent(this, i);
                         }
                     
@@ -211,7 +210,7 @@ namespace IPADLib
                 // The multi-packet stream has three stages: seqno 0 opens the buffer, later seqnos
                 // append data, and 'c' delivers the result.
                 case 0x29:
-                    // update biggdbuf and the appropriate size parametre
+                    // update bigbuf and the appropriate size parametre
                     {
                         byte seqno = data[2];
                         // termination condition for response packet stream:
@@ -247,7 +246,7 @@ namespace IPADLib
                             bigbuf = null;
                             break;
                         }
-                        // initialize the biggbuf
+                        // initialize the bigbuf
                         else if (seqno == 0)
                         {
                             bigbuftype = data[1];
@@ -269,7 +268,7 @@ namespace IPADLib
                                 }
                             }
                         }
-                        else // biggbuf update and biggbuflen increment
+                        else // bigbuf update and bigbuflen increment
                         {	// packet data size
                             byte size = data[3];
                             // Writes only when the stated size fits within the report after its
@@ -303,7 +302,7 @@ namespace IPADLib
                 0x02 = Double beep
 		    */
             byte[] buf = new byte[4];
-            buf[0] = (byte)frep.startsig; // request signature
+            buf[0] = (byte)Command.startsig; // request signature
             buf[1] = waitTime;
             buf[3] = (byte)tones;
             SendCommand(buf);
@@ -323,7 +322,7 @@ namespace IPADLib
                 0x02 = Double beep
 		    */
             byte[] buf = new byte[4];
-            buf[0] = (byte)frep.startsig; // request signature
+            buf[0] = (byte)Command.startsig; // request signature
             buf[1] = waitTime;
             buf[2] = options; // normally 0
             buf[3] = (byte)tones;
@@ -343,7 +342,7 @@ namespace IPADLib
                 0x02 = Double beep
 		    */
             byte[] buf = new byte[4];
-            buf[0] = (byte)frep.startsig; // request signature
+            buf[0] = (byte)Command.startsig; // request signature
             buf[1] = waitTime;
             buf[2] = 1; // for calibration
             SendCommand(buf);
@@ -355,7 +354,7 @@ namespace IPADLib
             // low, so min 4 and max 12 give 0xC4; either value must be at most 15.
             byte intPinLenRange = (byte)((max << 4) | min);
             byte[] buf = new byte[6];
-            buf[0] = (byte)frep.getpin; // get PIN
+            buf[0] = (byte)Command.getpin; // get PIN
             buf[1] = waitTime;
             buf[2] = (byte)pinMsg;
             buf[3] = intPinLenRange;
@@ -365,7 +364,7 @@ namespace IPADLib
         }
 		public void RequestCard(byte waitTime, CardMsg cardMsg, Buzzer tones) {
             byte[] buf = new byte[4];
-			buf[0] = (byte)frep.startmsr; // start MSR
+			buf[0] = (byte)Command.startmsr; // start MSR
 			buf[1] = waitTime;
 			buf[2] = (byte)cardMsg;
 			buf[3] = (byte)tones;
@@ -384,7 +383,7 @@ namespace IPADLib
 			            0x02 = Double beep
             */
             byte[] buf = new byte[4];
-            buf[0] = (byte)frep.getmanual; 
+            buf[0] = (byte)Command.getmanual; 
             buf[1] = waitTime; 
             buf[3] = (byte)tones;
             SendCommand(buf);
@@ -402,7 +401,7 @@ namespace IPADLib
 			            0x02 = Double beep
             */
             byte[] buf = new byte[4];
-            buf[0] = (byte)frep.getmanual; 
+            buf[0] = (byte)Command.getmanual; 
             buf[1] = waitTime; 
             buf[2] = options;
             buf[3] = (byte)tones;
@@ -415,9 +414,9 @@ namespace IPADLib
         public void ConfirmAmount(byte waitTime, Buzzer tones)
         {
             byte[] buf = new byte[5];
-            buf[0] = 0x06; 
+            buf[0] = (byte)Command.getsel; 
             buf[1] = waitTime; 
-            buf[2] = 0x01; 
+            buf[2] = (byte)ResponseMsg.AmountOk; 
             buf[3] = 0x06;
             buf[4] = (byte)tones;
             SendCommand(buf);
@@ -428,7 +427,7 @@ namespace IPADLib
         public void SelectCreditDebit(byte waitTime, Buzzer tones)
         {
             byte[] buf = new byte[5];
-            buf[0] = 0x06; 
+            buf[0] = (byte)Command.getsel; 
             buf[1] = waitTime; 
             buf[3] = 0x05;
             buf[4] = (byte)tones;
@@ -437,7 +436,7 @@ namespace IPADLib
         public void GetResponse(byte waitTime, ResponseMsg selectMsg, KeyMask mask, Buzzer tones)
         {
             byte[] buf = new byte[5];
-            buf[0] = 0x06; 
+            buf[0] = (byte)Command.getsel; 
             buf[1] = waitTime;
             buf[2] = (byte) selectMsg;
             buf[3] = (byte) mask;
@@ -449,30 +448,30 @@ namespace IPADLib
 		/// </summary>
 		public void Display(byte waitTime, DisplayMsg message) {
             byte[] buf = new byte[20];
-			buf[0] = (byte) frep.dspmsg; // display message
+			buf[0] = (byte) Command.dspmsg; // display message
 			buf[1] = waitTime;
 			buf[2] = (byte)message;
             SendCommand(buf);
 		}
 		public void CancelOperation() {
             byte[] buf = new byte[2];
-			buf[0] = (byte) frep.cancel; // cancel operation
+			buf[0] = (byte) Command.cancel; // cancel operation
             SendCommand(buf);
 		}
 		public void GetStatus() {
             byte[] buf = new byte[2];
-            buf[0] = (byte)frep.getsts; // get device status
+            buf[0] = (byte)Command.getsts; // get device status
             SendCommand(buf);
         }
 
         public void EndSession() {
             byte[] buf = new byte[2];
-			buf[0] = (byte) frep.endsession; // end message
+			buf[0] = (byte) Command.endsession; // end message
             SendCommand(buf);
 		}
 		public void EndSession(byte idlemsg) {
             byte[] buf = new byte[2];
-            buf[0] = (byte)frep.endsession; // end message
+            buf[0] = (byte)Command.endsession; // end message
 			buf[1] = idlemsg;
             SendCommand(buf);
 		}
@@ -490,15 +489,15 @@ namespace IPADLib
             // than 22 characters overflows it.
             byte[] buf = new byte[20 + 5];
             Encoding enc = new ASCIIEncoding();
-            byte[] qbuf;
+            byte[] textBytes;
             //
             // send the account number string
             //
-            buf[0] = 0x0D; //SEND TRAN DATA
-            buf[1] = 0x01; // opensesion
+            buf[0] = (byte)Command.sendtrandata; //SEND TRAN DATA
+            buf[1] = 0x01; // open session
             buf[2] = (byte)AcctNum.Length; // 
-            qbuf = enc.GetBytes(AcctNum);
-            Array.Copy(qbuf, 0, buf, 3, qbuf.Length);
+            textBytes = enc.GetBytes(AcctNum);
+            Array.Copy(textBytes, 0, buf, 3, textBytes.Length);
             SendCommand(buf);
         }
 
@@ -512,11 +511,11 @@ namespace IPADLib
 
             byte[] buf = new byte[20+5];
             Encoding enc = new ASCIIEncoding();
-            byte[] qbuf;//
+            byte[] textBytes;//
             // send the Amount string
             //
-            buf[0] = (byte)frep.sendtrandata; //SEND TRAN DATA
-            buf[1] = 0x00; // open sesion
+            buf[0] = (byte)Command.sendtrandata; //SEND TRAN DATA
+            buf[1] = 0x00; // open session
             buf[2] = (byte)amount.Length; // 
             if (amountType == AmountType.Credit)
                 buf[3] = 0x67; // amount-type (credit)
@@ -525,8 +524,8 @@ namespace IPADLib
             else
                 buf[3] = (byte)amountType;
             // convert the string to byte array
-            qbuf = enc.GetBytes(amount);
-            Array.Copy(qbuf, 0, buf, 4, qbuf.Length);
+            textBytes = enc.GetBytes(amount);
+            Array.Copy(textBytes, 0, buf, 4, textBytes.Length);
             SendCommand(buf);
         }
 
@@ -537,7 +536,7 @@ namespace IPADLib
         public void SendMultiData(byte cmd, byte[] block)
         {
             byte[] buf = new byte[64];
-            buf[0] = (byte)frep.multipkt; // MULTI-PACKET DATA SEND COMMAND 0x10
+            buf[0] = (byte)Command.multipkt; // MULTI-PACKET DATA SEND COMMAND 0x10
             buf[1] = cmd;
             buf[2] = 0;
             buf[3] = (byte)(block.Length & 0xff);
@@ -565,7 +564,7 @@ namespace IPADLib
             if (flag > 0) { SendMultiData(0x0C, data); }
             // command 0x0C is the Send Bitmap Data command
             byte[] buf = new byte[3];
-            buf[0] = (byte)frep.sendbitmap; // send bitmap command
+            buf[0] = (byte)Command.sendbitmap; // send bitmap command
             // Slots are 1-based for callers, so slot 1 is sent as 0.
             buf[1] = (byte)(slot-1);
             buf[2] = flag;
@@ -577,7 +576,7 @@ namespace IPADLib
         public byte[] GetUserConfig()
         {
             byte[] buf = new byte[9];
-            buf[0] = (byte)frep.setconfig;
+            buf[0] = (byte)Command.setconfig;
             GetFeature(ref buf);
             return buf;
         }

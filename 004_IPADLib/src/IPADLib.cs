@@ -36,10 +36,10 @@ namespace IPADLib
     /// </summary>
     public enum FunctionKey : byte
     {
-        Left = (byte)((byte)'q'), // [___]
-        Middle = (byte)((byte)'r'), // [ ]
-        Right = (byte) ((byte) 't'), // [___]
-        Enter = (byte)((byte)'x'), // [___]
+        Left = (byte)'q', // [___]
+        Middle = (byte)'r', // [ ]
+        Right = (byte)'t', // [___]
+        Enter = (byte)'x', // [___]
     }
     
     public enum CardMsg : byte
@@ -191,7 +191,7 @@ namespace IPADLib
         void DisplayCompleteEvent(object sender, DisplayCompleteEventArgs e);
         void StateChangedEvent(object sender, DeviceStateChangeEventArgs e);
         void SignatureCaptureCompleteEvent(object sender, SignatureCaptureCompleteEventArgs e);
-        void DataBlockReceived(object sneder, DataBlockCompleteEventArgs e);
+        void DataBlockReceived(object sender, DataBlockCompleteEventArgs e);
     }
 
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
