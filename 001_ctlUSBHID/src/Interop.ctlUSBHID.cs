@@ -7,14 +7,14 @@ namespace ctlUSBHID
     /// <summary>
     /// The runtime wraps the registered COM object behind this interface, so the GUID must match
     /// the type library exactly or the cast to this interface fails at run time. The TypeLibType
-    /// value 16 is the Hidden flag, which only keeps the interface out of object browsers. No
+    /// Hidden flag only keeps the interface out of object browsers. No
     /// InterfaceType attribute is given, so the interface is treated as dual: calls go through
     /// vtable slots in declaration order. Do not reorder, insert or remove members, because every
     /// later call would land on the wrong native slot.
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("323BD8B5-BCD2-4A77-9F1C-CCE45FA9435C")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(16)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
     public interface USBHID___v2
     {
         
@@ -546,8 +546,8 @@ namespace ctlUSBHID
     }
     
     /// <summary>
-    /// This is a second view of the same control, under a different GUID. The TypeLibType value
-    /// 4304 combines the Dispatchable, NonExtensible, Dual and Hidden flags. It declares only
+    /// This is a second view of the same control, under a different GUID. Its TypeLibType
+    /// combines the Dispatchable, NonExtensible, Dual and Hidden flags. It declares only
     /// methods, no properties, so its vtable order is not the same as USBHID___v2 even where the
     /// DispIds match. Never assume a slot in one interface equals a slot in the other. The DispIds
     /// repeated here must stay identical to those above for late-bound calls to reach the same
@@ -559,7 +559,7 @@ namespace ctlUSBHID
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("6A3590D4-F8BD-44FC-AB33-9633D241DA85")]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute(((short)(4304)))]
+    [System.Runtime.InteropServices.TypeLibTypeAttribute(System.Runtime.InteropServices.TypeLibTypeFlags.FHidden | System.Runtime.InteropServices.TypeLibTypeFlags.FDual | System.Runtime.InteropServices.TypeLibTypeFlags.FNonExtensible | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)]
     public interface _USBHID
     {
         
