@@ -4,7 +4,7 @@
 // a swiped card and CardDataChanged is raised on the control's thread. With the encrypting reader
 // (0801:0011) listed in SWIPE_STANDIN_DEVICES it gives MagneSafe data instead: the tracks
 // AES-encrypted under a key derived from a fresh KSN, and a MagnePrint made from the card. The
-// control's events arrive through the reader's event interface of 001_ctlUSBHID (__USBHID), as the
+// control's events arrive through the reader's event interface of ctlUSBHID (__USBHID), as the
 // wrapper of the real control receives them.
 using System;
 using System.IO;
