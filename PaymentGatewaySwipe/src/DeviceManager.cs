@@ -463,12 +463,12 @@ namespace PaymentGatewaySwipe
         {
             if (e.DeviceType == PhysicalDeviceType.SybenoIpp320)
             {
-                this.isConnectedIpp320ConfiguredForChipDna = default;
+                this.isConnectedIpp320ConfiguredForChipDna = null;
             }
 
             if (e.DeviceType == PhysicalDeviceType.SybenoIsc250)
             {
-                this.isConnectedIsc250ConfiguredForChipDna = default;
+                this.isConnectedIsc250ConfiguredForChipDna = null;
             }
 
             // If our ChipDNA device has gone away, 
@@ -851,13 +851,13 @@ namespace PaymentGatewaySwipe
                     var dateToAbandon = DateTime.Now.AddSeconds(120);
                     this.OnChangeLCDText(new ChangeLCDEventArgs("Please wait..."));
                     // The same classification as for the IPP320, applied to the iSC250.
-                    var iPP320DeviceClassifier = new SybenoDeviceClassifier();
-                    while (iPP320DeviceClassifier.GetSdkToUseForConnectedDevice() == SdkVersion.Unknown && DateTime.Now < dateToAbandon)
+                    var iSC250DeviceClassifier = new SybenoDeviceClassifier();
+                    while (iSC250DeviceClassifier.GetSdkToUseForConnectedDevice() == SdkVersion.Unknown && DateTime.Now < dateToAbandon)
                     {
                         System.Threading.Thread.Sleep(3000);
                     }
 
-                    switch (iPP320DeviceClassifier.GetSdkToUseForConnectedDevice())
+                    switch (iSC250DeviceClassifier.GetSdkToUseForConnectedDevice())
                     {
                         case SdkVersion.ChipDna:
                             this.isConnectedIsc250ConfiguredForChipDna = true;
