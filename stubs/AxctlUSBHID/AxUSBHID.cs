@@ -20,6 +20,7 @@ namespace AxctlUSBHID
         private FileSystemWatcher cardWatcher;
         private string[] tracks = new string[0];
         private string lastSwipe;
+        private readonly object swipeLock = new object();
         private int transactionCounter;
 
         public event EventHandler CardDataChanged;
@@ -92,13 +93,16 @@ namespace AxctlUSBHID
                 return;
             }
 
-            //  One write can raise several change events; a swipe is reported once
+            //  One write can raise several change events, on several threads; a swipe is reported once
             string swipe = card + File.GetLastWriteTimeUtc(cardFile).Ticks;
-            if (card.Trim().Length == 0 || swipe == lastSwipe)
+            lock (swipeLock)
             {
-                return;
+                if (card.Trim().Length == 0 || swipe == lastSwipe)
+                {
+                    return;
+                }
+                lastSwipe = swipe;
             }
-            lastSwipe = swipe;
             BeginInvoke(new MethodInvoker(() =>
             {
                 tracks = card.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);

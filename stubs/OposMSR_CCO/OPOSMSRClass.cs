@@ -2,13 +2,16 @@
 // by NuGet). Only the members the readers call. It plays an encrypting ID TECH reader when the
 // reader's USB ids are listed in SWIPE_STANDIN_DEVICES (IDTECH_SECUREMAG_USBHID = 0ACD:2010,
 // IDTECH_SECUREKEY_USBHID = 0ACD:2020): while enabled, each write of the file named by
-// SWIPE_STANDIN_CARD is a swipe of the card in it (tracks one a line), delivered by DataEvent with
-// the tracks AES-encrypted under a key derived from a fresh DUKPT-style KSN.
+// SWIPE_STANDIN_CARD is a swipe of the card in it (tracks one a line), delivered once by DataEvent
+// with the tracks AES-encrypted under a key derived from a fresh DUKPT-style KSN. As the COM control
+// does, it raises DataEvent on the thread that created it (through that thread's
+// SynchronizationContext; directly where the thread has none).
 using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 
 namespace OposMSR_CCO
 {
@@ -34,7 +37,9 @@ namespace OposMSR_CCO
         private string usbIds;
         private FileSystemWatcher cardWatcher;
         private string lastSwipe;
+        private readonly object swipeLock = new object();
         private int transactionCounter;
+        private readonly SynchronizationContext creatorContext = SynchronizationContext.Current;
 
         public event DataEventHandler DataEvent;
         public event ErrorEventHandler ErrorEvent;
@@ -118,14 +123,30 @@ namespace OposMSR_CCO
                 return;
             }
 
-            //  One write can raise several change events; a swipe is delivered once, and only while data events are on
+            //  One write can raise several change events, on several threads; a swipe is delivered once,
+            //  and only while data events are on
             string swipe = card + File.GetLastWriteTimeUtc(cardFile).Ticks;
-            if (card.Trim().Length == 0 || swipe == lastSwipe || !DataEventEnabled)
+            lock (swipeLock)
             {
-                return;
+                if (card.Trim().Length == 0 || swipe == lastSwipe || !DataEventEnabled)
+                {
+                    return;
+                }
+                lastSwipe = swipe;
             }
-            lastSwipe = swipe;
 
+            if (creatorContext != null)
+            {
+                creatorContext.Post(_ => Deliver(card), null);
+            }
+            else
+            {
+                Deliver(card);
+            }
+        }
+
+        private void Deliver(string card)
+        {
             string[] tracks = card.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             int counter = ++transactionCounter;
             byte[] ksn = { 0xFF, 0xFF, 0x98, 0x76, 0x54, 0x32, 0x10, (byte)(counter >> 16), (byte)(counter >> 8), (byte)counter };
